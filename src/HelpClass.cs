@@ -248,15 +248,11 @@ namespace QBDCls
         public static DataTable dtBillPay = new DataTable();
         /// <summary>
         /// Rebuilds the schema for one entity code: CUST, ACC, SALESTAX, VENDOR, RI, INV, CLS or
-        /// BILLPAY. An unknown code only clears the sales tax table. Every column is an untyped
-        /// string column.
+        /// BILLPAY. An unknown code changes nothing. Every column is an untyped string column.
         /// </summary>
         public static void Clear_Intialize_Table(String Type)
         {
-            // The sales tax table is reset on every call, whatever Type is. Loading any other
-            // table therefore discards previously loaded sales tax codes, so SALESTAX has to be
-            // loaded after the other tables.
-            dtSalesTaxCode = new DataTable();
+            // Only the table named by Type is reset; the others keep their rows.
             switch (Type)
             {
                 case "CUST":
@@ -414,10 +410,11 @@ namespace QBDCls
 
                 case "BILLPAY":
                     dtBillPay = new DataTable();
-                    dtBillPay.Columns.Add(new DataColumn("ListID"));
+                    dtBillPay.Columns.Add(new DataColumn("TxnID"));
                     dtBillPay.Columns.Add(new DataColumn("TimeCreated"));
                     dtBillPay.Columns.Add(new DataColumn("TimeModified"));
                     dtBillPay.Columns.Add(new DataColumn("EditSequence"));
+                    dtBillPay.Columns.Add(new DataColumn("TxnNumber"));
                     dtBillPay.Columns.Add(new DataColumn("TxnDate"));
                     dtBillPay.Columns.Add(new DataColumn("BankAccountRefId"));
                     dtBillPay.Columns.Add(new DataColumn("BankAccountRefName"));

@@ -266,7 +266,7 @@ namespace QBDCls
                     {
                         // Unlike the parent match above, this comparison also trims spaces; it
                         // matches child and top-level accounts alike.
-                        if (node["Name"].InnerXml.ToLower().Trim().Replace("&apos;","'").Replace("&amp;", "&") == Name.ToLower().Trim().Replace("&apos;", "'").Replace("&amp;", "&"))
+                        if (Name == null || node["Name"].InnerXml.ToLower().Trim().Replace("&apos;","'").Replace("&amp;", "&") == Name.ToLower().Trim().Replace("&apos;", "'").Replace("&amp;", "&"))
                         {
                             dicResult.Add("Status", "Get Accounts");
                             dicResult.Add("ListID", node["ListID"].InnerXml);
@@ -430,7 +430,8 @@ namespace QBDCls
                 if (!Message.Contains("Error:"))
                 {
                     //AccountQueryRs   AccountAddRs for add new Account and AccountModRs for modify existing Account
-                    dicResult = ExtractQBResponse(QBResponse, "", "AccountQueryRs", "");
+                    // A null Name takes the account the ListID query returned, with no name match.
+                    dicResult = ExtractQBResponse(QBResponse, null, "AccountQueryRs", "");
                 }
                 else
                     dicResult.Add("Status", Message);

@@ -252,9 +252,8 @@ public static class QBDAllItems_Retrieve
     try
     {
       xmlNodeList = xmlDocument.SelectNodes("//QBXML//QBXMLMsgsRs//ItemOtherChargeQueryRs//ItemOtherChargeRet");
-      // For other-charge, non-inventory and service items, IsActive is read only when
-      // SalesOrPurchase is present. Otherwise ACTIVE keeps the value set for the previous item
-      // processed.
+      // For other-charge, non-inventory and service items, the price is read only when
+      // SalesOrPurchase is present; IsActive is read for every item.
       if (xmlNodeList.Count > 0)
       {
         foreach (XmlNode selectNode in xmlNodeList)
@@ -264,8 +263,8 @@ public static class QBDAllItems_Retrieve
           {
             if (selectNode["SalesOrPurchase"].SelectSingleNode("Price") != null)
               Price = selectNode["SalesOrPurchase"].SelectSingleNode("Price").InnerXml;
-            ACTIVE = selectNode["IsActive"].InnerXml;
           }
+          ACTIVE = selectNode["IsActive"].InnerXml;
           QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemOtherCharge", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
         }
       }
@@ -285,8 +284,8 @@ public static class QBDAllItems_Retrieve
           {
             if (selectNode["SalesOrPurchase"].SelectSingleNode("Price") != null)
               Price = selectNode["SalesOrPurchase"].SelectSingleNode("Price").InnerXml;
-            ACTIVE = selectNode["IsActive"].InnerXml;
           }
+          ACTIVE = selectNode["IsActive"].InnerXml;
           QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemNonInventory", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
         }
       }
@@ -322,8 +321,8 @@ public static class QBDAllItems_Retrieve
           {
             if (selectNode["SalesOrPurchase"].SelectSingleNode("Price") != null)
               Price = selectNode["SalesOrPurchase"].SelectSingleNode("Price").InnerXml;
-            ACTIVE = selectNode["IsActive"].InnerXml;
           }
+          ACTIVE = selectNode["IsActive"].InnerXml;
           QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemService", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
         }
       }

@@ -588,10 +588,8 @@ namespace QBDCls
                 {
                     if (ComparePara != "")
                     {
-                        // Every returned row is compared, but the result is overwritten on each
-                        // pass, so only the comparison with the last row decides the outcome. A
-                        // matching row that is followed by a non-matching one still ends as "No
-                        // Customer Found".
+                        // Rows are compared in order until one matches; rows before the match
+                        // leave "No Customer Found", which the match then replaces.
                         for (int i = 0; i < QBNodelist.Count; i++)
                         {
                             // The comparison ignores case. "&apos;" in the compare value is turned
@@ -601,38 +599,33 @@ namespace QBDCls
                             {
                                 dicResult.Clear();
                                 dicResult.Add("Status", "Find Customer");
-                                // When a match is found, the details are taken from the first row,
-                                // not from the row that matched. With several "Contains" results
-                                // these can belong to a different customer.
-                                dicResult.Add("EditSequence", QBNodelist[0].SelectSingleNode("EditSequence").InnerXml);
-                                dicResult.Add("ListID", QBNodelist[0].SelectSingleNode("ListID").InnerXml);
-                                dicResult.Add("TimeModified", QBNodelist[0].SelectSingleNode("TimeModified").InnerXml);
-                                if (QBNodelist[0].SelectSingleNode("BillAddress") != null)
+                                // The details are taken from the row that matched.
+                                dicResult.Add("EditSequence", QBNodelist[i].SelectSingleNode("EditSequence").InnerXml);
+                                dicResult.Add("ListID", QBNodelist[i].SelectSingleNode("ListID").InnerXml);
+                                dicResult.Add("TimeModified", QBNodelist[i].SelectSingleNode("TimeModified").InnerXml);
+                                if (QBNodelist[i].SelectSingleNode("BillAddress") != null)
                                 {
-                                    if (QBNodelist[0]["BillAddress"].SelectSingleNode("Addr1") != null)
-                                        dicResult.Add("Addr1", QBNodelist[0]["BillAddress"]["Addr1"].InnerXml);
+                                    if (QBNodelist[i]["BillAddress"].SelectSingleNode("Addr1") != null)
+                                        dicResult.Add("Addr1", QBNodelist[i]["BillAddress"]["Addr1"].InnerXml);
 
-                                    if (QBNodelist[0]["BillAddress"].SelectSingleNode("Addr2") != null)
-                                        dicResult.Add("Addr2", QBNodelist[0]["BillAddress"]["Addr2"].InnerXml);
+                                    if (QBNodelist[i]["BillAddress"].SelectSingleNode("Addr2") != null)
+                                        dicResult.Add("Addr2", QBNodelist[i]["BillAddress"]["Addr2"].InnerXml);
 
-                                    if (QBNodelist[0]["BillAddress"].SelectSingleNode("City") != null)
-                                        dicResult.Add("City", QBNodelist[0]["BillAddress"]["City"].InnerXml);
+                                    if (QBNodelist[i]["BillAddress"].SelectSingleNode("City") != null)
+                                        dicResult.Add("City", QBNodelist[i]["BillAddress"]["City"].InnerXml);
 
-                                    if (QBNodelist[0]["BillAddress"].SelectSingleNode("PostalCode") != null)
-                                        dicResult.Add("PostalCode", QBNodelist[0]["BillAddress"]["PostalCode"].InnerXml);
+                                    if (QBNodelist[i]["BillAddress"].SelectSingleNode("PostalCode") != null)
+                                        dicResult.Add("PostalCode", QBNodelist[i]["BillAddress"]["PostalCode"].InnerXml);
                                 }
-                                // Adding TimeModified again gives that key two values.
-                                // NameValueCollection joins them with a comma, for example
-                                // "2020-01-01T00:00:00,2020-01-01T00:00:00".
-                                dicResult.Add("TimeModified", QBNodelist[0].SelectSingleNode("TimeModified").InnerXml);
-                                dicResult.Add("FullName", QBNodelist[0].SelectSingleNode("FullName").InnerXml);
-                                dicResult.Add("IsActive", QBNodelist[0].SelectSingleNode("IsActive").InnerXml);
-                                if (QBNodelist[0].SelectSingleNode("Email") != null)
-                                    dicResult.Add("Email", QBNodelist[0].SelectSingleNode("Email").InnerXml);
-                                if (QBNodelist[0].SelectSingleNode("SalesTaxCodeRef") != null)
-                                    dicResult.Add("SalesTaxCodeRef", QBNodelist[0].SelectSingleNode("SalesTaxCodeRef").ChildNodes[1].InnerXml);
+                                dicResult.Add("FullName", QBNodelist[i].SelectSingleNode("FullName").InnerXml);
+                                dicResult.Add("IsActive", QBNodelist[i].SelectSingleNode("IsActive").InnerXml);
+                                if (QBNodelist[i].SelectSingleNode("Email") != null)
+                                    dicResult.Add("Email", QBNodelist[i].SelectSingleNode("Email").InnerXml);
+                                if (QBNodelist[i].SelectSingleNode("SalesTaxCodeRef") != null)
+                                    dicResult.Add("SalesTaxCodeRef", QBNodelist[i].SelectSingleNode("SalesTaxCodeRef").ChildNodes[1].InnerXml);
                                 else
                                     dicResult.Add("SalesTaxCodeRef", "");
+                                break;
                             }
                             else
                             {
@@ -666,7 +659,6 @@ namespace QBDCls
                                 if (QBNodelist[0]["BillAddress"].SelectSingleNode("PostalCode") != null)
                                     dicResult.Add("PostalCode", QBNodelist[0]["BillAddress"]["PostalCode"].InnerXml);
                             }
-                            dicResult.Add("TimeModified", QBNodelist[0].SelectSingleNode("TimeModified").InnerXml);
                             dicResult.Add("FullName", QBNodelist[0].SelectSingleNode("FullName").InnerXml);
                             dicResult.Add("IsActive", QBNodelist[0].SelectSingleNode("IsActive").InnerXml);
                             if (QBNodelist[0].SelectSingleNode("Email") != null)
@@ -697,7 +689,6 @@ namespace QBDCls
                                 if (QBNodelist[0]["BillAddress"].SelectSingleNode("PostalCode") != null)
                                     dicResult.Add("PostalCode", QBNodelist[0]["BillAddress"]["PostalCode"].InnerXml);
                             }
-                            dicResult.Add("TimeModified", QBNodelist[0].SelectSingleNode("TimeModified").InnerXml);
                             dicResult.Add("FullName", QBNodelist[0].SelectSingleNode("FullName").InnerXml);
                             dicResult.Add("IsActive", QBNodelist[0].SelectSingleNode("IsActive").InnerXml);
                             if (QBNodelist[0].SelectSingleNode("Email") != null)

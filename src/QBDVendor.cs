@@ -303,25 +303,25 @@ namespace QBDCls
                             // Required elements such as EditSequence, ListID, Name and IsActive
                             // are read without a null check. If one is missing, the exception
                             // reaches the caller's catch block and comes back as an error Status.
-                            dicResult.Add("EditSequence", objElementList[0].SelectSingleNode("EditSequence").InnerXml);
-                            dicResult.Add("ListID", objElementList[0].SelectSingleNode("ListID").InnerXml);
-                            if (objElementList[0].SelectSingleNode("VendorAddress") != null)
+                            dicResult.Add("EditSequence", objNode.SelectSingleNode("EditSequence").InnerXml);
+                            dicResult.Add("ListID", objNode.SelectSingleNode("ListID").InnerXml);
+                            if (objNode.SelectSingleNode("VendorAddress") != null)
                             {
-                                if (objElementList[0]["VendorAddress"].SelectSingleNode("Addr1") != null)
-                                    dicResult.Add("Addr1", objElementList[0]["VendorAddress"]["Addr1"].InnerXml);
-                                if (objElementList[0]["VendorAddress"].SelectSingleNode("Addr2") != null)
-                                    dicResult.Add("Addr2", objElementList[0]["VendorAddress"]["Addr2"].InnerXml);
-                                if (objElementList[0]["VendorAddress"].SelectSingleNode("City") != null)
-                                    dicResult.Add("City", objElementList[0]["VendorAddress"]["City"].InnerXml);
-                                if (objElementList[0]["VendorAddress"].SelectSingleNode("PostalCode") != null)
-                                    dicResult.Add("PostalCode", objElementList[0]["VendorAddress"]["PostalCode"].InnerXml);
+                                if (objNode["VendorAddress"].SelectSingleNode("Addr1") != null)
+                                    dicResult.Add("Addr1", objNode["VendorAddress"]["Addr1"].InnerXml);
+                                if (objNode["VendorAddress"].SelectSingleNode("Addr2") != null)
+                                    dicResult.Add("Addr2", objNode["VendorAddress"]["Addr2"].InnerXml);
+                                if (objNode["VendorAddress"].SelectSingleNode("City") != null)
+                                    dicResult.Add("City", objNode["VendorAddress"]["City"].InnerXml);
+                                if (objNode["VendorAddress"].SelectSingleNode("PostalCode") != null)
+                                    dicResult.Add("PostalCode", objNode["VendorAddress"]["PostalCode"].InnerXml);
                             }
-                            dicResult.Add("FullName", objElementList[0].SelectSingleNode("Name").InnerXml);
-                            dicResult.Add("IsActive", objElementList[0].SelectSingleNode("IsActive").InnerXml);
+                            dicResult.Add("FullName", objNode.SelectSingleNode("Name").InnerXml);
+                            dicResult.Add("IsActive", objNode.SelectSingleNode("IsActive").InnerXml);
                             // Email is always present in the result, as empty text when the vendor
                             // has none, so callers can read it without checking.
-                            if (objElementList[0].SelectSingleNode("Email") != null)
-                                dicResult.Add("Email", objElementList[0].SelectSingleNode("Email").InnerXml);
+                            if (objNode.SelectSingleNode("Email") != null)
+                                dicResult.Add("Email", objNode.SelectSingleNode("Email").InnerXml);
                             else
                                 dicResult.Add("Email", "");
                         }
@@ -329,23 +329,23 @@ namespace QBDCls
                         {
                             dicResult.Clear();
                             dicResult.Add("Status", Status_FindVendor);
-                            dicResult.Add("EditSequence", objElementList[0].SelectSingleNode("EditSequence").InnerXml);
-                            dicResult.Add("ListID", objElementList[0].SelectSingleNode("ListID").InnerXml);
-                            if (objElementList[0].SelectSingleNode("VendorAddress") != null)
+                            dicResult.Add("EditSequence", objNode.SelectSingleNode("EditSequence").InnerXml);
+                            dicResult.Add("ListID", objNode.SelectSingleNode("ListID").InnerXml);
+                            if (objNode.SelectSingleNode("VendorAddress") != null)
                             {
-                                if (objElementList[0]["VendorAddress"].SelectSingleNode("Addr1") != null)
-                                    dicResult.Add("Addr1", objElementList[0]["VendorAddress"]["Addr1"].InnerXml);
-                                if (objElementList[0]["VendorAddress"].SelectSingleNode("Addr2") != null)
-                                    dicResult.Add("Addr2", objElementList[0]["VendorAddress"]["Addr2"].InnerXml);
-                                if (objElementList[0]["VendorAddress"].SelectSingleNode("City") != null)
-                                    dicResult.Add("City", objElementList[0]["VendorAddress"]["City"].InnerXml);
-                                if (objElementList[0]["VendorAddress"].SelectSingleNode("PostalCode") != null)
-                                    dicResult.Add("PostalCode", objElementList[0]["VendorAddress"]["PostalCode"].InnerXml);
+                                if (objNode["VendorAddress"].SelectSingleNode("Addr1") != null)
+                                    dicResult.Add("Addr1", objNode["VendorAddress"]["Addr1"].InnerXml);
+                                if (objNode["VendorAddress"].SelectSingleNode("Addr2") != null)
+                                    dicResult.Add("Addr2", objNode["VendorAddress"]["Addr2"].InnerXml);
+                                if (objNode["VendorAddress"].SelectSingleNode("City") != null)
+                                    dicResult.Add("City", objNode["VendorAddress"]["City"].InnerXml);
+                                if (objNode["VendorAddress"].SelectSingleNode("PostalCode") != null)
+                                    dicResult.Add("PostalCode", objNode["VendorAddress"]["PostalCode"].InnerXml);
                             }
-                            dicResult.Add("FullName", objElementList[0].SelectSingleNode("Name").InnerXml);
-                            dicResult.Add("IsActive", objElementList[0].SelectSingleNode("IsActive").InnerXml);
-                            if (objElementList[0].SelectSingleNode("Email") != null)
-                                dicResult.Add("Email", objElementList[0].SelectSingleNode("Email").InnerXml);
+                            dicResult.Add("FullName", objNode.SelectSingleNode("Name").InnerXml);
+                            dicResult.Add("IsActive", objNode.SelectSingleNode("IsActive").InnerXml);
+                            if (objNode.SelectSingleNode("Email") != null)
+                                dicResult.Add("Email", objNode.SelectSingleNode("Email").InnerXml);
                             else
                                 dicResult.Add("Email", "");
                             break;

@@ -1,0 +1,9 @@
+namespace QBDCls.Models
+{
+    /// <summary>
+    /// A postal address as the service nests it; nothing reads its parts yet.
+    /// </summary>
+    public class PhysicalAddress
+    {
+    }
+}
