@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using QBDCls;
 using Xunit;
@@ -17,6 +18,7 @@ namespace QBDCls.Tests
 
         protected CompanyTest()
         {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             Directory.CreateDirectory(Folder);
             HelpClass.SetFolderPath(Folder);
             QBDConnection.Close_QBConnection();

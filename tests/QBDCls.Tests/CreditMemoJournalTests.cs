@@ -84,7 +84,7 @@ namespace QBDCls.Tests
             string debit = reply.SelectSingleNode("//JournalDebitLine/TxnLineID").InnerText, credit = reply.SelectSingleNode("//JournalCreditLine/TxnLineID").InnerText;
             Assert.Equal(debit + "," + credit, got["TxnLineID"]);
 
-            Assert.Equal(0, QBDJounralEntry.Query_QBJournalEntry(new NameValueCollection { { "FromTxnDate", "2026-01-01" } }).Count);
+            Assert.Empty(QBDJounralEntry.Query_QBJournalEntry(new NameValueCollection { { "FromTxnDate", "2026-01-01" } }));
         }
 
         [Fact]
