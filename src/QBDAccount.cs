@@ -208,7 +208,8 @@ namespace QBDCls
         /// <summary>
         /// ParentName is compared with the parent ListID, not a name. Add and Mod results come from
         /// the first node; a query result is the first account whose name matches exactly without
-        /// case, checking child accounts against the parent first, then any account by name alone.
+        /// case, checking child accounts against the parent first, then any account by name alone;
+        /// a null Name takes the first account returned.
         /// </summary>
         private static NameValueCollection ExtractQBResponse(string QBResponse, string Name, string Path,string ParentName)
         {
