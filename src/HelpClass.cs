@@ -225,10 +225,10 @@ namespace QBDCls
                 WriteErrorLogs("Date" + A.Message);
                 string[] dateArr = Date.Split('/');
                 // Reached only when Convert.ToDateTime fails. This fallback assumes month/day/year
-                // split on '/', so "3/7/2024" gives "2024-3-7" with no zero padding. Input with
-                // fewer than three parts throws IndexOutOfRangeException, which is not caught
-                // here.
-                NEW_Date = dateArr[2].ToString() + '-' + dateArr[0].ToString() + '-' + dateArr[1].ToString();
+                // split on '/', so "3/7/2024" gives "2024-03-07". Input with fewer than three parts
+                // gives "".
+                if (dateArr.Length >= 3)
+                    NEW_Date = dateArr[2].ToString() + '-' + dateArr[0].PadLeft(2, '0') + '-' + dateArr[1].PadLeft(2, '0');
             }
 
 

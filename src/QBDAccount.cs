@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Data;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace QBDCls
@@ -15,8 +16,7 @@ namespace QBDCls
     {
         #region Variables
         /// <summary>
-        /// Public methods return this same instance, so a caller holding a previous result sees it
-        /// cleared or overwritten by the next call.
+        /// Each public method starts a new instance, so a caller holding a previous result keeps it.
         /// </summary>
         static NameValueCollection dicResult = new NameValueCollection();
         public static string QBRequest = "";
@@ -27,16 +27,16 @@ namespace QBDCls
         #region COMMON FUNCTIONS
         private static void ClearVariables()
         {
-            dicResult.Clear(); QBRequest = ""; QBResponse = ""; Message = "";
+            dicResult = new NameValueCollection(); QBRequest = ""; QBResponse = ""; Message = "";
         }
 
         /// <summary>
-        /// Only angle brackets are escaped; an ampersand or quote in the value goes into the XML
-        /// unchanged.
+        /// Angle brackets and an ampersand that starts no entity are escaped, so "R&D" is sent as
+        /// "R&amp;D" while "R&amp;D" stays as it is; quotes go into the XML unchanged.
         /// </summary>
         private static string XmlText(string value)
         {
-            return value == null ? null : value.Replace("<", "&lt;").Replace(">", "&gt;");
+            return value == null ? null : Regex.Replace(value, @"&(?!(?:amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
         }
         #endregion
 
@@ -87,9 +87,9 @@ namespace QBDCls
             saveXml.Append("<QBXML>");
             saveXml.Append("<QBXMLMsgsRq onError=\"continueOnError\">");
             saveXml.Append("<AccountQueryRq requestID = \"0\">");
-            // Without FromModifiedDate the query has no filter and returns every account, and
-            // ToModifiedDate is ignored even if set.
-            if (retInvoice["FromModifiedDate"] != null)
+            // Without either date the query has no filter and returns every account; each date is
+            // written when present.
+            if (retInvoice["FromModifiedDate"] != null || retInvoice["ToModifiedDate"] != null)
             {
                 if (retInvoice["FromModifiedDate"] != null) saveXml.Append("<FromModifiedDate>" + XmlText(retInvoice["FromModifiedDate"]) + "</FromModifiedDate>");
                 if (retInvoice["ToModifiedDate"] != null) saveXml.Append("<ToModifiedDate>" + XmlText(retInvoice["ToModifiedDate"]) + "</ToModifiedDate>");
@@ -208,8 +208,8 @@ namespace QBDCls
         /// <summary>
         /// ParentName is compared with the parent ListID, not a name. Add and Mod results come from
         /// the first node; a query result is the first account whose name matches exactly without
-        /// case, checking child accounts against the parent first, then any account by name alone;
-        /// a null Name takes the first account returned.
+        /// case, a child account under the parent before any account by name alone; a null Name
+        /// takes the first account returned.
         /// </summary>
         private static NameValueCollection ExtractQBResponse(string QBResponse, string Name, string Path,string ParentName)
         {
@@ -233,7 +233,9 @@ namespace QBDCls
                             if (node["Name"].InnerXml.ToLower().Replace("&apos;", "'").Replace("&amp;", "&") == Name.ToLower().Replace("&apos;", "'").Replace("&amp;", "&"))
                             {
                                 // On this path ListID carries the account type in brackets, e.g.
-                                // "80000001-123[Expense]", and ListID1 holds the bare id.
+                                // "80000001-123[Expense]", and ListID1 holds the bare id. It
+                                // replaces a name-only match taken from an earlier node.
+                                dicResult.Clear();
                                 dicResult.Add("ListID", node["ListID"].InnerXml + "[" + node["AccountType"].InnerXml + "]");
                                 dicResult.Add("ListID1", node["ListID"].InnerXml);
                                 dicResult.Add("EditSequence", node["EditSequence"].InnerXml);
@@ -266,15 +268,16 @@ namespace QBDCls
                     if (Path == "AccountQueryRs")
                     {
                         // Unlike the parent match above, this comparison also trims spaces; it
-                        // matches child and top-level accounts alike.
-                        if (Name == null || node["Name"].InnerXml.ToLower().Trim().Replace("&apos;","'").Replace("&amp;", "&") == Name.ToLower().Trim().Replace("&apos;", "'").Replace("&amp;", "&"))
+                        // matches child and top-level accounts alike, and only the first match is
+                        // kept. With a parent given, the loop goes on to look for the child.
+                        if (dicResult.Count == 0 && (Name == null || node["Name"].InnerXml.ToLower().Trim().Replace("&apos;","'").Replace("&amp;", "&") == Name.ToLower().Trim().Replace("&apos;", "'").Replace("&amp;", "&")))
                         {
                             dicResult.Add("Status", "Get Accounts");
                             dicResult.Add("ListID", node["ListID"].InnerXml);
                             dicResult.Add("ListID1", node["ListID"].InnerXml);
                             dicResult.Add("EditSequence", node["EditSequence"].InnerXml);
                             dicResult.Add("AccountType", node["AccountType"].InnerXml);
-                            break;
+                            if (string.IsNullOrEmpty(ParentName)) break;
                         }
                     }
                 }

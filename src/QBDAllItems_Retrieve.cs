@@ -21,7 +21,7 @@ public static class QBDAllItems_Retrieve
 
   private static void ClearVariables()
   {
-    QBDAllItems_Retrieve.dicResult.Clear();
+    QBDAllItems_Retrieve.dicResult = new NameValueCollection();
     QBDAllItems_Retrieve.QBRequest = "";
     QBDAllItems_Retrieve.QBResponse = "";
     QBDAllItems_Retrieve.Message = "";
@@ -29,8 +29,8 @@ public static class QBDAllItems_Retrieve
 
   /// <summary>
   /// Builds the request, sends it, and fills the shared item table from the reply. The returned
-  /// collection is the class's static dicResult. It is cleared at the start of every call, so the
-  /// caller's reference changes on the next call. It holds a "Status" entry only when an error was
+  /// collection is the class's static dicResult. A new one is started at every call, so the
+  /// caller's reference keeps its values. It holds a "Status" entry only when an error was
   /// caught.
   /// </summary>
   public static NameValueCollection RetrieveAllItems(NameValueCollection retdata)

@@ -26,19 +26,18 @@ namespace QBDCls
         /// <returns></returns>
         public static NameValueCollection OpenConnection_anyMode(string tag = "")
         {
-            dicResult.Clear();
+            dicResult = new NameValueCollection();
             // When a session is already open nothing is done and the returned collection is empty,
             // with no Status key.
             if (HelpClass.oSession == null)
             {
+                QBSessionManager qbSesMng = new QBSessionManager();
                 try
                 {
                     HelpClass.WriteErrorLogs("Start QBSession: Starting New Session");
 
-                    QBSessionManager qbSesMng = new QBSessionManager();
-
                     // BeginSession needs an open connection, and a failure in either step leaves
-                    // oSession null so the next request tries again.
+                    // oSession null so the next request tries again; the catch ends what began.
                     qbSesMng.OpenConnection("", "QuickBooks Syncronization v1.2");
                     qbSesMng.BeginSession(HelpClass.QBCompanyFile, ENOpenMode.omMultiUser);
 
@@ -58,6 +57,8 @@ namespace QBDCls
                 }
                 catch (Exception ex)
                 {
+                    try { qbSesMng.EndSession(); } catch { }
+                    try { qbSesMng.CloseConnection(); } catch { }
                     dicResult.Add("Status", "Error:" + ex.Message);
                     HelpClass.WriteErrorLogs($"Start QBSession: Exception: {ex.Message}");
                     HelpClass.WriteErrorLogs($"Start QBSession: Tag: {tag}");
@@ -78,14 +79,13 @@ namespace QBDCls
         {
             try
             {
-                dicResult.Clear();
+                dicResult = new NameValueCollection();
                 if (HelpClass.oSession != null)
                 {
-                    // The session must end before the connection closes; oSession is cleared so
-                    // the next request opens a new one.
-                    HelpClass.oSession.EndSession();
-                    HelpClass.oSession.CloseConnection();
-                    HelpClass.NullCurrentSession();
+                    // The session must end before the connection closes; the connection is closed
+                    // and oSession cleared even when ending fails, so the next request opens a new one.
+                    try { HelpClass.oSession.EndSession(); }
+                    finally { HelpClass.oSession.CloseConnection(); HelpClass.NullCurrentSession(); }
                     dicResult.Add("Status", "Session Destroyed");
 
                     _connectionOpenTime.Stop();
@@ -109,7 +109,7 @@ namespace QBDCls
         {
             try
             {
-                dicResult.Clear();
+                dicResult = new NameValueCollection();
                 if (session != null)
                 {
                     session.EndSession();
@@ -140,7 +140,7 @@ namespace QBDCls
             {
                 // Needs an open session; otherwise the exception is shown in a message box and an
                 // empty collection is returned.
-                dicResult.Clear(); HelpClass.QBCompanyFile = HelpClass.oSession.GetCurrentCompanyFileName();
+                dicResult = new NameValueCollection(); HelpClass.QBCompanyFile = HelpClass.oSession.GetCurrentCompanyFileName();
                 HelpClass.QBVersion = QBVersion.ToString();
                 dicResult.Add("Path", HelpClass.oSession.GetCurrentCompanyFileName());
                 dicResult.Add("Version", QBVersion.ToString());
@@ -160,7 +160,7 @@ namespace QBDCls
         /// <returns></returns>
         public static string Process_QBRequest(string QBRequest)
         {
-            dicResult.Clear(); string Resp = "";
+            dicResult = new NameValueCollection(); string Resp = "";
             try
             {
                 if (HelpClass.oSession == null)

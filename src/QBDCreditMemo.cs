@@ -9,9 +9,8 @@ using System.Windows.Forms;
 namespace QBDCls
 {
     /// <summary>
-    /// Every public call clears and then refills one shared static collection and returns that same
-    /// instance, so a collection returned earlier is emptied by the next call. The class keeps no
-    /// per-call state of its own.
+    /// Every public call starts a new collection in one shared static field, fills it and returns
+    /// it, so a collection returned earlier is kept. The class keeps no per-call state of its own.
     /// </summary>
     public static class QBDCreditMemo
     {
@@ -37,7 +36,7 @@ namespace QBDCls
         {
             // This has to run before building a request, because ExtractQBResponse adds to
             // dicResult rather than replacing it.
-            dicResult.Clear();
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -393,13 +392,13 @@ namespace QBDCls
                 }
 
                 // FromModifiedDate filters on the transaction date, not the modified date. If
-                // ToModifiedDate is absent, an empty ToTxnDate is written.
+                // ToModifiedDate is absent, ToTxnDate is left out.
                 if (CreditMemoData["FromModifiedDate"] != null)
                 {
                     //Adding FromModifiedDate to make search by a Date Range
                     sbRequest.Append("<TxnDateRangeFilter>");
                     sbRequest.Append("<FromTxnDate>" + XmlText(CreditMemoData["FromModifiedDate"]) + "</FromTxnDate>");
-                    sbRequest.Append("<ToTxnDate>" + XmlText(CreditMemoData["ToModifiedDate"]) + "</ToTxnDate>");
+                    if (CreditMemoData["ToModifiedDate"] != null) sbRequest.Append("<ToTxnDate>" + XmlText(CreditMemoData["ToModifiedDate"]) + "</ToTxnDate>");
                     sbRequest.Append("</TxnDateRangeFilter>");
                 }
                 // If this key and FromModifiedDate are both set, two TxnDateRangeFilter elements
@@ -409,7 +408,7 @@ namespace QBDCls
                     //Adding TxnDateRangeFilter_From to make search by a Date Range
                     sbRequest.Append("<TxnDateRangeFilter>");
                     sbRequest.Append("<FromTxnDate>" + XmlText(CreditMemoData["TxnDateRangeFilter_From"]) + "</FromTxnDate>");
-                    sbRequest.Append("<ToTxnDate>" + XmlText(CreditMemoData["TxnDateRangeFilter_To"]) + "</ToTxnDate>");
+                    if (CreditMemoData["TxnDateRangeFilter_To"] != null) sbRequest.Append("<ToTxnDate>" + XmlText(CreditMemoData["TxnDateRangeFilter_To"]) + "</ToTxnDate>");
                     sbRequest.Append("</TxnDateRangeFilter>");
                 }
 
@@ -564,13 +563,13 @@ namespace QBDCls
                 {
                     string item = strSplit[i];
                     // Line ids are paired with the ItemsInfo lines by position. A line without a
-                    // matching id gets an empty TxnLineID. For example, three lines and ids
-                    // ["5-A","6-A"] give "5-A", "6-A" and "".
-                    string txnLineId = txnLineIdList.Count > i ? txnLineIdList[i] : string.Empty;                          
+                    // matching id gets TxnLineID -1, which adds it as a new line. For example,
+                    // three lines and ids ["5-A","6-A"] give "5-A", "6-A" and "-1".
+                    string txnLineId = txnLineIdList.Count > i ? txnLineIdList[i] : "-1";
                     String[] itmSplit = item.Split('=');
                     sbRequest.Append("<CreditMemoLineMod>");
 
-                    // TxnLineID is always written, even when it is empty.
+                    // TxnLineID is always written.
                     sbRequest.Append("<TxnLineID>" + XmlText(txnLineId) + "</TxnLineID>");
 
                     if (itmSplit[0].ToString() != "")
@@ -672,7 +671,7 @@ namespace QBDCls
                                     if (node["Memo"] != null && node["Memo"].InnerXml.ToLower() == SalesReceipt.ToLower())
                                     {
                                         dicResult.Add("Status", ("Find CreditMemo"));
-                                        dicResult.Add("RefNumber", node["RefNumber"].InnerXml);
+                                        dicResult.Add("RefNumber", node["RefNumber"] == null ? "" : node["RefNumber"].InnerXml);
                                         dicResult.Add("TxnID", node["TxnID"].InnerXml);
                                         dicResult.Add("EditSequence", node["EditSequence"].InnerXml);
 
@@ -698,7 +697,7 @@ namespace QBDCls
                                 {
                                     dicResult.Add("Status", ("Add CreditMemo"));
                                     //[0] is the first or unique element process
-                                    dicResult.Add("RefNumber", myNodes[0].SelectSingleNode("RefNumber").InnerXml);
+                                    dicResult.Add("RefNumber", myNodes[0].SelectSingleNode("RefNumber") == null ? "" : myNodes[0].SelectSingleNode("RefNumber").InnerXml);
                                     dicResult.Add("TxnID", myNodes[0].SelectSingleNode("TxnID").InnerXml);
                                     dicResult.Add("EditSequence", myNodes[0].SelectSingleNode("EditSequence").InnerXml);
 
@@ -707,7 +706,7 @@ namespace QBDCls
                                 {
                                     dicResult.Add("Status", (Success_Mod));
                                     //[0] is the first or unique element process
-                                    dicResult.Add("RefNumber", myNodes[0].SelectSingleNode("RefNumber").InnerXml);
+                                    dicResult.Add("RefNumber", myNodes[0].SelectSingleNode("RefNumber") == null ? "" : myNodes[0].SelectSingleNode("RefNumber").InnerXml);
                                     dicResult.Add("TxnID", myNodes[0].SelectSingleNode("TxnID").InnerXml);
                                     dicResult.Add("EditSequence", myNodes[0].SelectSingleNode("EditSequence").InnerXml);
 
@@ -725,7 +724,7 @@ namespace QBDCls
                                             XmlNode node = myNodes[i];
                                             // When several memos are returned, each key collects
                                             // one value per memo, comma-joined in node order.
-                                            dicResult.Add("RefNumber", node["RefNumber"].InnerXml);
+                                            dicResult.Add("RefNumber", node["RefNumber"] == null ? "" : node["RefNumber"].InnerXml);
                                             dicResult.Add("TxnID", node["TxnID"].InnerXml);
                                             dicResult.Add("EditSequence", node["EditSequence"].InnerXml);
                                             string txnLineIdsString = string.Empty;

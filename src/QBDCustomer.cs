@@ -18,8 +18,8 @@ namespace QBDCls
     public static class QBDCustomer
     {
         /// <summary>
-        /// One shared collection returned by every public method. Callers receive this same
-        /// instance, so a later call clears or replaces what an earlier caller is still holding.
+        /// One shared field returned by every public method. Each call starts a new collection in
+        /// it, so a later call leaves what an earlier caller is still holding.
         /// </summary>
         private static NameValueCollection dicResult = new NameValueCollection();
         public static string QBRequest = "";
@@ -37,6 +37,7 @@ namespace QBDCls
         /// </summary>
         private static void ClearVariables()
         {
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -100,10 +101,11 @@ namespace QBDCls
         /// <summary>
         /// Same as Retrieve_Customers_Full, but it wraps the result with process notes and any
         /// exception. It does not call ClearVariables, so Message keeps its old value until the
-        /// check on the next line overwrites it.
+        /// check on the next line overwrites it; it starts a new result collection itself.
         /// </summary>
         public static QbMethodResult Retrieve_Customers(NameValueCollection nvcDateRange)
         {
+            dicResult = new NameValueCollection();
             // The new instance has to exist before extraction, because ExtractQBResponse_Full1
             // adds its notes to this field.
             _qbMethodResult = new QbMethodResult();
@@ -177,9 +179,8 @@ namespace QBDCls
             // This list query returns active customers only. The name lookup further down asks for
             // All instead.
             sb.Append("<ActiveStatus>ActiveOnly</ActiveStatus>");
-            // The To date is written only when a From date is present, so a To date given alone is
-            // ignored and the query is not limited by date.
-            if (oCustomer["FromModifiedDate"] != null)
+            // Each date is written when present, so a To date given alone still limits the query.
+            if (oCustomer["FromModifiedDate"] != null || oCustomer["ToModifiedDate"] != null)
             {
                 if (oCustomer["FromModifiedDate"] != null)
                     sb.Append("<FromModifiedDate>" + XmlText(oCustomer["FromModifiedDate"]) + "</FromModifiedDate>");
@@ -224,29 +225,29 @@ namespace QBDCls
                     objCust["TimeCreated"] = Node["TimeCreated"] == null ? "" : Node["TimeCreated"].InnerXml;
                     objCust["TimeModified"] = Node["TimeModified"] == null ? "" : Node["TimeModified"].InnerXml;
                     objCust["EditSequence"] = Node["EditSequence"] == null ? "" : Node["EditSequence"].InnerXml;
-                    objCust["Name"] = Node["Name"] == null ? "" : Node["Name"].InnerXml;
+                    objCust["Name"] = Node["Name"] == null ? "" : Node["Name"].InnerText;
                     if (Node["ParentRef"] != null)
                         objCust["ParentRef"] = Node["ParentRef"] == null ? "" : Node["ParentRef"].ChildNodes[0].InnerXml;
                     if (Node["ParentRef"] != null)
-                        objCust["ParentRefName"] = Node["ParentRef"] == null ? "" : Node["ParentRef"].ChildNodes[1].InnerXml;
-                    objCust["FullName"] = Node["FullName"] == null ? "" : Node["FullName"].InnerXml;
+                        objCust["ParentRefName"] = Node["ParentRef"] == null ? "" : Node["ParentRef"].ChildNodes[1].InnerText;
+                    objCust["FullName"] = Node["FullName"] == null ? "" : Node["FullName"].InnerText;
                     objCust["IsActive"] = Node["IsActive"] == null ? "" : Node["IsActive"].InnerXml;
-                    objCust["Email"] = Node["Email"] == null ? "" : Node["Email"].InnerXml;
-                    objCust["CompanyName"] = Node["CompanyName"] == null ? "" : Node["CompanyName"].InnerXml;
-                    objCust["FirstName"] = Node["FirstName"] == null ? "" : Node["FirstName"].InnerXml;
-                    objCust["LastName"] = Node["LastName"] == null ? "" : Node["LastName"].InnerXml;
-                    objCust["Phone"] = Node["Phone"] == null ? "" : Node["Phone"].InnerXml;
+                    objCust["Email"] = Node["Email"] == null ? "" : Node["Email"].InnerText;
+                    objCust["CompanyName"] = Node["CompanyName"] == null ? "" : Node["CompanyName"].InnerText;
+                    objCust["FirstName"] = Node["FirstName"] == null ? "" : Node["FirstName"].InnerText;
+                    objCust["LastName"] = Node["LastName"] == null ? "" : Node["LastName"].InnerText;
+                    objCust["Phone"] = Node["Phone"] == null ? "" : Node["Phone"].InnerText;
                     if (Node["TermsRef"] != null)
-                        objCust["Terms"] = Node["TermsRef"]["FullName"] == null ? "" : Node["TermsRef"]["FullName"].InnerXml;
+                        objCust["Terms"] = Node["TermsRef"]["FullName"] == null ? "" : Node["TermsRef"]["FullName"].InnerText;
                     if (Node["BillAddress"] != null)
                     {
                         XmlNode objBillAddr = Node["BillAddress"];
-                        objCust["Address1"] = objBillAddr["Addr1"] == null ? "" : objBillAddr["Addr1"].InnerXml;
-                        objCust["Address2"] = objBillAddr["Addr2"] == null ? "" : objBillAddr["Addr2"].InnerXml;
-                        objCust["City"] = objBillAddr["City"] == null ? "" : objBillAddr["City"].InnerXml;
-                        objCust["State"] = objBillAddr["State"] == null ? "" : objBillAddr["State"].InnerXml;
-                        objCust["PostalCode"] = objBillAddr["PostalCode"] == null ? "" : objBillAddr["PostalCode"].InnerXml;
-                        objCust["Country"] = objBillAddr["Country"] == null ? "" : objBillAddr["Country"].InnerXml;
+                        objCust["Address1"] = objBillAddr["Addr1"] == null ? "" : objBillAddr["Addr1"].InnerText;
+                        objCust["Address2"] = objBillAddr["Addr2"] == null ? "" : objBillAddr["Addr2"].InnerText;
+                        objCust["City"] = objBillAddr["City"] == null ? "" : objBillAddr["City"].InnerText;
+                        objCust["State"] = objBillAddr["State"] == null ? "" : objBillAddr["State"].InnerText;
+                        objCust["PostalCode"] = objBillAddr["PostalCode"] == null ? "" : objBillAddr["PostalCode"].InnerText;
+                        objCust["Country"] = objBillAddr["Country"] == null ? "" : objBillAddr["Country"].InnerText;
                     }
 
                     XmlNodeList nodeList = Node.SelectNodes("AdditionalContactRef");
@@ -261,7 +262,7 @@ namespace QBDCls
                             // last match wins.
                             if (contactName == "Other 1")
                             {
-                                objCust["Other"] = contactNode["ContactValue"] == null ? "" : contactNode["ContactValue"].InnerXml;
+                                objCust["Other"] = contactNode["ContactValue"] == null ? "" : contactNode["ContactValue"].InnerText;
                             }
                         }
                     }
@@ -274,7 +275,7 @@ namespace QBDCls
                         {
                             foreach (XmlNode contactNode in termsNode)
                             {
-                                var fullName = contactNode["FullName"] == null ? "" : contactNode["FullName"].InnerXml;
+                                var fullName = contactNode["FullName"] == null ? "" : contactNode["FullName"].InnerText;
 
                                 if (!string.IsNullOrWhiteSpace(fullName))
                                 {
@@ -291,11 +292,9 @@ namespace QBDCls
 
                     try
                     {
-                        // Only the first DataExtRet child is checked. An RTQBID extension that
-                        // appears after another extension is not picked up.
-                        if (Node["DataExtRet"] != null)
+                        // Every DataExtRet child is checked, so RTQBID is read wherever it stands.
+                        foreach (XmlNode objDataExtRet in Node.SelectNodes("DataExtRet"))
                         {
-                            XmlNode objDataExtRet = Node["DataExtRet"];
 
                             var dataExtName = objDataExtRet["DataExtName"] == null ? "" : objDataExtRet["DataExtName"].InnerXml;
 
@@ -419,8 +418,7 @@ namespace QBDCls
             if (CustomerData["currencyName"] != null)
             {
                 sb.Append("<CurrencyRef>");
-                // The trailing space inside FullName is sent as part of the currency name.
-                sb.Append("<FullName>" + XmlText(CustomerData["currencyName"].ToString()) + " </FullName>");
+                sb.Append("<FullName>" + XmlText(CustomerData["currencyName"].ToString()) + "</FullName>");
                 sb.Append("</CurrencyRef>");
             }
 
@@ -592,10 +590,10 @@ namespace QBDCls
                         // leave "No Customer Found", which the match then replaces.
                         for (int i = 0; i < QBNodelist.Count; i++)
                         {
-                            // The comparison ignores case. "&apos;" in the compare value is turned
-                            // back into an apostrophe, to match the Name text as it appears in the
-                            // reply.
-                            if (QBNodelist[i].SelectSingleNode("Name").InnerXml.ToLower() == ComparePara.ToLower().Replace("&apos;", "'"))
+                            // The comparison ignores case. The compare value is escaped as the
+                            // reply's Name markup is, and "&apos;" in it is turned back into an
+                            // apostrophe, to match the Name text as it appears in the reply.
+                            if (QBNodelist[i].SelectSingleNode("Name").InnerXml.ToLower() == XmlText(ComparePara).ToLower().Replace("&apos;", "'"))
                             {
                                 dicResult.Clear();
                                 dicResult.Add("Status", "Find Customer");

@@ -18,8 +18,8 @@ namespace QBDCls
         #region --- Fields ---
 
         /// <summary>
-        /// Every public method returns this same collection instance (or one that replaces it), so
-        /// a caller holding an earlier result sees it cleared and refilled by the next call.
+        /// Every public method starts a new collection in this field (or one that replaces it), so
+        /// a caller holding an earlier result keeps it.
         /// </summary>
         static NameValueCollection dicResult = new NameValueCollection();
         public static string QBRequest = "";
@@ -46,7 +46,7 @@ namespace QBDCls
         /// </summary>
         private static void ClearVariables()
         {
-            dicResult.Clear();
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -206,7 +206,7 @@ namespace QBDCls
             {
                 xmlRequest.Append("<TxnDateRangeFilter>");
                 xmlRequest.Append("<FromTxnDate>" + XmlEscape(InvoiceData["FromModifiedDate"]) + "</FromTxnDate>");
-                xmlRequest.Append("<ToTxnDate>" + XmlEscape(InvoiceData["ToModifiedDate"]) + "</ToTxnDate>");
+                if (InvoiceData["ToModifiedDate"] != null) xmlRequest.Append("<ToTxnDate>" + XmlEscape(InvoiceData["ToModifiedDate"]) + "</ToTxnDate>");
                 xmlRequest.Append("</TxnDateRangeFilter>");
             }
 
@@ -214,7 +214,7 @@ namespace QBDCls
             {
                 xmlRequest.Append("<TxnDateRangeFilter>");
                 xmlRequest.Append("<FromTxnDate>" + XmlEscape(InvoiceData["TxnDateRangeFilter_From"]) + "</FromTxnDate>");
-                xmlRequest.Append("<ToTxnDate>" + XmlEscape(InvoiceData["TxnDateRangeFilter_To"]) + "</ToTxnDate>");
+                if (InvoiceData["TxnDateRangeFilter_To"] != null) xmlRequest.Append("<ToTxnDate>" + XmlEscape(InvoiceData["TxnDateRangeFilter_To"]) + "</ToTxnDate>");
                 xmlRequest.Append("</TxnDateRangeFilter>");
             }
 
@@ -257,7 +257,7 @@ namespace QBDCls
             {
                 xmlRequest.Append("<TxnDateRangeFilter>");
                 xmlRequest.Append("<FromTxnDate>" + XmlEscape(InvoiceData["FromModifiedDate"]) + "</FromTxnDate>");
-                xmlRequest.Append("<ToTxnDate>" + XmlEscape(InvoiceData["ToModifiedDate"]) + "</ToTxnDate>");
+                if (InvoiceData["ToModifiedDate"] != null) xmlRequest.Append("<ToTxnDate>" + XmlEscape(InvoiceData["ToModifiedDate"]) + "</ToTxnDate>");
                 xmlRequest.Append("</TxnDateRangeFilter>");
             }
             // This element follows the date filter, keeping the element order the qbXML query
@@ -496,7 +496,7 @@ namespace QBDCls
                     {
                         drMaster["status"] = "Paid";
                     }
-                    else if (Convert.ToDecimal(drMaster["BalanceRemaining"].ToString()) > 0 && Convert.ToDecimal(drMaster["BalanceRemaining"].ToString()) < Convert.ToDecimal(drMaster["Subtotal"].ToString()))
+                    else if (Convert.ToDecimal(drMaster["BalanceRemaining"].ToString()) > 0 && Convert.ToDecimal(drMaster["BalanceRemaining"].ToString()) < Convert.ToDecimal(drMaster["total_amount"].ToString()))
                     {
                         drMaster["status"] = "Partially Paid";
                     }

@@ -17,9 +17,8 @@ namespace QBDCls
     public static class QBDJounralEntry
     {
         /// <summary>
-        /// One collection is reused by every call. Each public method clears it before building a
-        /// request and returns this same instance, so a caller that keeps the result sees it change
-        /// on the next call unless it copies it first.
+        /// One field is shared by every call. Each public method starts a new collection in it
+        /// before building a request and returns it, so a caller that keeps the result keeps it.
         /// </summary>
         private static NameValueCollection dicResult = new NameValueCollection();
         /// <summary>
@@ -28,6 +27,7 @@ namespace QBDCls
         /// </summary>
         private static void ClearVariables()
         {
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -96,9 +96,9 @@ namespace QBDCls
             }
             catch (Exception ex)
             {
-                // Any exception, including an index error from a short ItemsInfo line or a missing
-                // Memo, is reported as a Status value instead of being thrown. The prefix here is
-                // "Error :" with a space, which differs from the "Error:" tested above.
+                // Any exception, including an index error from a short ItemsInfo line, is
+                // reported as a Status value instead of being thrown. The prefix here is "Error :"
+                // with a space, which differs from the "Error:" tested above.
                 dicResult.Add("Status", "Error :" + ex.Message);
             }
             return dicResult;
@@ -221,8 +221,9 @@ namespace QBDCls
                         sb.Append("<FullName>" + XmlText(innerArray[1].ToString()) + "</FullName>");
                         sb.Append("</AccountRef>");
                         sb.Append("<Amount>" + XmlText(innerArray[3].ToString()) + "</Amount>");
-                        // The same entry-level Memo is repeated on every line.
-                        sb.Append("<Memo>" + XmlText(JournalEntryData["Memo"].ToString()) + "</Memo>");
+                        // The same entry-level Memo is repeated on every line; a missing Memo is
+                        // sent empty.
+                        sb.Append("<Memo>" + XmlText(JournalEntryData["Memo"]) + "</Memo>");
                         // EntityRef is appended before ItemSalesTaxRef even though its index is
                         // higher, because that order is what the request schema expects.
                         if (innerArray.Length > 5)
@@ -253,7 +254,7 @@ namespace QBDCls
                         sb.Append("<FullName>" + XmlText(innerArray[1].ToString()) + "</FullName>");
                         sb.Append("</AccountRef>");
                         sb.Append("<Amount>" + XmlText(innerArray[3].ToString()) + "</Amount>");
-                        sb.Append("<Memo>" + XmlText(JournalEntryData["Memo"].ToString()) + "</Memo>");
+                        sb.Append("<Memo>" + XmlText(JournalEntryData["Memo"]) + "</Memo>");
 
                         if (innerArray.Length > 5)
                         {
@@ -457,17 +458,16 @@ namespace QBDCls
                 if (Path == "JournalEntryAddRs")
                 {
                     // Add and modify replies read only the first entry. A missing RefNumber, for
-                    // example an entry saved without one, makes SelectSingleNode return null and
-                    // throws.
+                    // example an entry saved without one, is returned as "".
                     dicResult.Add("Status", "Add Journal");
-                    dicResult.Add("RefNumber", xmlNode[0].SelectSingleNode("RefNumber").InnerXml);
+                    dicResult.Add("RefNumber", xmlNode[0].SelectSingleNode("RefNumber") == null ? "" : xmlNode[0].SelectSingleNode("RefNumber").InnerXml);
                     dicResult.Add("TxnID", xmlNode[0].SelectSingleNode("TxnID").InnerXml);
                     dicResult.Add("EditSequence", xmlNode[0].SelectSingleNode("EditSequence").InnerXml);
                 }
                 else if (Path == "JournalEntryModRs")
                 {
                     dicResult.Add("Status", "Update Journal");
-                    dicResult.Add("RefNumber", xmlNode[0].SelectSingleNode("RefNumber").InnerXml);
+                    dicResult.Add("RefNumber", xmlNode[0].SelectSingleNode("RefNumber") == null ? "" : xmlNode[0].SelectSingleNode("RefNumber").InnerXml);
                     dicResult.Add("TxnID", xmlNode[0].SelectSingleNode("TxnID").InnerXml);
                     dicResult.Add("EditSequence", xmlNode[0].SelectSingleNode("EditSequence").InnerXml);
                 }
@@ -481,7 +481,7 @@ namespace QBDCls
                         XmlNode item = xmlNode[i];
 
 
-                        dicResult.Add("RefNumber", item["RefNumber"].InnerXml);
+                        dicResult.Add("RefNumber", item["RefNumber"] == null ? "" : item["RefNumber"].InnerXml);
                         dicResult.Add("TxnID", item["TxnID"].InnerXml);
                         dicResult.Add("EditSequence", item["EditSequence"].InnerXml);
 

@@ -13,8 +13,8 @@ namespace QBDCls
         #region Global Static Variabled Initialization
 
         /// <summary>
-        /// Every public method clears and refills this one shared instance and returns it. A
-        /// collection a caller got earlier will therefore change on the next call to this class.
+        /// Every public method starts a new collection in this one shared field, fills it and
+        /// returns it. A collection a caller got earlier is therefore kept.
         /// </summary>
         private static System.Collections.Specialized.NameValueCollection dicResult = new System.Collections.Specialized.NameValueCollection();
         /// <summary>
@@ -43,6 +43,7 @@ namespace QBDCls
 
         public static void ClearVariables()
         {
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -161,28 +162,28 @@ namespace QBDCls
                             objrow["TimeCreated"] = (objNode["TimeCreated"] == null ? "" : objNode["TimeCreated"].InnerXml);
                             objrow["TimeModified"] = (objNode["TimeModified"] == null ? "" : objNode["TimeModified"].InnerXml);
                             objrow["EditSequence"] = (objNode["EditSequence"] == null ? "" : objNode["EditSequence"].InnerXml);
-                            objrow["Name"] = (objNode["Name"] == null ? "" : objNode["Name"].InnerXml);
-                            objrow["CompanyName"] = (objNode["CompanyName"] == null ? "" : objNode["CompanyName"].InnerXml);
-                            objrow["FirstName"] = (objNode["FirstName"] == null ? "" : objNode["FirstName"].InnerXml);
-                            objrow["LastName"] = (objNode["LastName"] == null ? "" : objNode["LastName"].InnerXml);
-                            objrow["Phone"] = (objNode["Phone"] == null ? "" : objNode["Phone"].InnerXml);
+                            objrow["Name"] = (objNode["Name"] == null ? "" : objNode["Name"].InnerText);
+                            objrow["CompanyName"] = (objNode["CompanyName"] == null ? "" : objNode["CompanyName"].InnerText);
+                            objrow["FirstName"] = (objNode["FirstName"] == null ? "" : objNode["FirstName"].InnerText);
+                            objrow["LastName"] = (objNode["LastName"] == null ? "" : objNode["LastName"].InnerText);
+                            objrow["Phone"] = (objNode["Phone"] == null ? "" : objNode["Phone"].InnerText);
                             // IsActive and IsVendorEligibleFor1099 default to the text "false",
                             // not to an empty string.
                             objrow["IsActive"] = (objNode["IsActive"] == null ? "false" : objNode["IsActive"].InnerXml);
                             if (objNode["VendorAddress"] != null)
                             {
                                 XmlNode node = objNode["VendorAddress"];
-                                objrow["Address1"] = (node["Addr1"] == null ? "" : node["Addr1"].InnerXml);
-                                objrow["Address2"] = (node["Addr2"] == null ? "" : node["Addr2"].InnerXml);
-                                objrow["City"] = (node["City"] == null ? "" : node["City"].InnerXml);
-                                objrow["State"] = (node["State"] == null ? "" : node["State"].InnerXml);
-                                objrow["PostalCode"] = (node["PostalCode"] == null ? "" : node["PostalCode"].InnerXml);
-                                objrow["Country"] = (node["Country"] == null ? "" : node["Country"].InnerXml);
+                                objrow["Address1"] = (node["Addr1"] == null ? "" : node["Addr1"].InnerText);
+                                objrow["Address2"] = (node["Addr2"] == null ? "" : node["Addr2"].InnerText);
+                                objrow["City"] = (node["City"] == null ? "" : node["City"].InnerText);
+                                objrow["State"] = (node["State"] == null ? "" : node["State"].InnerText);
+                                objrow["PostalCode"] = (node["PostalCode"] == null ? "" : node["PostalCode"].InnerText);
+                                objrow["Country"] = (node["Country"] == null ? "" : node["Country"].InnerText);
                             }
                             if (objNode["TermsRef"] != null)
-                                objrow["TermsRef"] = (objNode["TermsRef"].ChildNodes[1] == null ? "" : objNode["TermsRef"].ChildNodes[1].InnerXml);
-                            objrow["IsVendorEligibleFor1099"] = (objNode["IsVendorEligibleFor1099"] == null ? "false" : objNode["IsVendorEligibleFor1099"].InnerXml);
-                            objrow["Email"] = (objNode["Email"] == null ? "" : objNode["Email"].InnerXml);
+                                objrow["TermsRef"] = (objNode["TermsRef"].ChildNodes[1] == null ? "" : objNode["TermsRef"].ChildNodes[1].InnerText);
+                            objrow["IsVendorEligibleFor1099"] = (objNode["IsVendorEligibleFor1099"] == null ? "false" : objNode["IsVendorEligibleFor1099"].InnerText);
+                            objrow["Email"] = (objNode["Email"] == null ? "" : objNode["Email"].InnerText);
 
                             if (objNode["VendorTypeRef"] != null)
                             {

@@ -11,8 +11,7 @@ namespace QBDCls.QBClass {
     /// </summary>
     public static class QBDBill {
         /// <summary>
-        /// The same instance is returned to every caller and cleared at the start of the next call,
-        /// so a caller holding an earlier result sees it emptied or changed.
+        /// Each call starts a new instance, so a caller holding an earlier result keeps it.
         /// </summary>
         private static NameValueCollection dicResult = new NameValueCollection();
         /// <summary>
@@ -24,6 +23,7 @@ namespace QBDCls.QBClass {
         private static string Message = "";
 
         private static void ClearVariables() {
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -237,11 +237,10 @@ namespace QBDCls.QBClass {
                     if (InvoiceData["Memo"] != null) {
                         QBXML_Request.Append("<Memo>" + XmlEscape(InvoiceData["Memo"].ToString()) + "</Memo>");
                     }
-                    // Only one line, identified by TxnLineID, is changed. TotalCost is written as
-                    // both Cost and Amount, and a missing TotalCost sends both as empty elements.
+                    // Only one line, identified by TxnLineID, is changed. TotalCost is the line's
+                    // Amount, and a missing TotalCost sends it as an empty element.
                     QBXML_Request.Append("<ItemLineMod>");
                     QBXML_Request.Append("<TxnLineID>" + XmlEscape(TxnLineID) + "</TxnLineID>");
-                    QBXML_Request.Append("<Cost>" + XmlEscape(Cost) + "</Cost>");
                     QBXML_Request.Append("<Amount>" + XmlEscape(Cost) + "</Amount>");
                     QBXML_Request.Append("</ItemLineMod>");
                     QBXML_Request.Append("</BillMod>");
@@ -339,7 +338,7 @@ namespace QBDCls.QBClass {
                         dicResult.Add("Status", "Get Bill");
                         for (int i = 0; i < qbResonse_list.Count; i++) {
                             XmlNode node = qbResonse_list[i];
-                            dicResult.Add("RefNumber", node["RefNumber"].InnerXml);
+                            dicResult.Add("RefNumber", node["RefNumber"] == null ? "" : node["RefNumber"].InnerXml);
                             dicResult.Add("TxnID", node["TxnID"].InnerXml);
                             dicResult.Add("EditSequence", node["EditSequence"].InnerXml);
                             // Only the first item line's TxnLineID is returned, and it matches

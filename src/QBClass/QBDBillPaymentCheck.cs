@@ -103,10 +103,9 @@ namespace QBDCls.QBClass {
                     CheckPoint = "VendorRefID";
                     if (BillData["VendorRefID"] != null || BillData["VendorListId"] != null) {
                         QBXML_Request.Append("<PayeeEntityRef>");
-                        // ListID is used only when the vendor name contains '&' and a ListID is
-                        // given; otherwise the name is sent as FullName, and it is
-                        // null-dereferenced if only VendorListId was set.
-                        if (BillData["VendorRefID"] != null && BillData["VendorRefID"].ToString().Contains("&") && !string.IsNullOrWhiteSpace(BillData["VendorListId"])) {
+                        // ListID is used when a ListID is given and the vendor name is missing or
+                        // contains '&'; otherwise the name is sent as FullName.
+                        if ((BillData["VendorRefID"] == null || BillData["VendorRefID"].ToString().Contains("&")) && !string.IsNullOrWhiteSpace(BillData["VendorListId"])) {
                             QBXML_Request.Append("<ListID>" + XmlEscape(BillData["VendorListId"].ToString()) + "</ListID>");
                         }
                         else {
@@ -183,11 +182,11 @@ namespace QBDCls.QBClass {
                 // larger result set is cut off.
                 QBXML_Request.Append("<MaxReturned>500</MaxReturned>");
                 // The filter is added only when FromModifiedDate is present. ToModifiedDate is
-                // then taken as given, and when it is null an empty element is sent.
+                // then written only when it is given too.
                 if (BillData["FromModifiedDate"] != null) {
                     QBXML_Request.Append("<ModifiedDateRangeFilter>");
                     QBXML_Request.Append("<FromModifiedDate>" + XmlEscape(BillData["FromModifiedDate"]) + "</FromModifiedDate>");
-                    QBXML_Request.Append("<ToModifiedDate>" + XmlEscape(BillData["ToModifiedDate"]) + "</ToModifiedDate>");
+                    if (BillData["ToModifiedDate"] != null) QBXML_Request.Append("<ToModifiedDate>" + XmlEscape(BillData["ToModifiedDate"]) + "</ToModifiedDate>");
                     QBXML_Request.Append("</ModifiedDateRangeFilter>");
                 }
                 QBXML_Request.Append("<IncludeLineItems>true</IncludeLineItems>");
@@ -239,12 +238,12 @@ namespace QBDCls.QBClass {
                         // row.
                         if (node["BankAccountRef"] != null) {
                             newRow["BankAccountRefId"] = node["BankAccountRef"].SelectSingleNode("ListID") is null ? "" : node["BankAccountRef"].SelectSingleNode("ListID").InnerXml;
-                            newRow["BankAccountRefName"] = node["BankAccountRef"].SelectSingleNode("FullName") is null ? "" : node["BankAccountRef"].SelectSingleNode("FullName").InnerXml;
+                            newRow["BankAccountRefName"] = node["BankAccountRef"].SelectSingleNode("FullName") is null ? "" : node["BankAccountRef"].SelectSingleNode("FullName").InnerText;
                         }
 
                         newRow["Amount"] = node["Amount"] is null ? "" : node["Amount"].InnerXml;
-                        newRow["RefNumber"] = node["RefNumber"] is null ? "" : node["RefNumber"].InnerXml;
-                        newRow["Memo"] = node["Memo"] is null ? "" : node["Memo"].InnerXml;
+                        newRow["RefNumber"] = node["RefNumber"] is null ? "" : node["RefNumber"].InnerText;
+                        newRow["Memo"] = node["Memo"] is null ? "" : node["Memo"].InnerText;
 
                         HelpClass.dtBillPay.Rows.Add(newRow);                        
                     }                    
@@ -265,7 +264,7 @@ namespace QBDCls.QBClass {
                 }
             }
             catch (Exception ex) {
-                var ex2 = new Exception("Extract Resposne Exception. " + ex.Message, ex);
+                var ex2 = new Exception("Extract Resposne Exception. " + ex.Message + ", Checkpoint: " + CheckPoint, ex);
                 Result.Exception = ex2;
                 // The exception is rethrown as well as stored, so the caller's catch handles it
                 // and Result.Exception here is never returned.

@@ -14,8 +14,7 @@ namespace QBDCls.QBClass
     public static class QBDBillPaymentCredit
     {
         /// <summary>
-        /// Shared result collection; ClearVariables here does not empty it, so a failure adds a
-        /// second "Status" to whatever the previous call left.
+        /// Shared result field; ClearVariables gives each call a new collection.
         /// </summary>
         static NameValueCollection dicResult = new NameValueCollection();
         public static string QBRequest = "";
@@ -23,10 +22,11 @@ namespace QBDCls.QBClass
         static string Message = "";
 
         /// <summary>
-        /// Resets only the request, response and message; dicResult is not cleared in this class.
+        /// Resets the request, response and message, and starts a new result collection.
         /// </summary>
         private static void ClearVariables()
         {
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -132,10 +132,9 @@ namespace QBDCls.QBClass
                     {
                         sbXmlRequest.Append("<PayeeEntityRef>");
                         // A vendor name containing "&" is sent by ListID when one is given,
-                        // because the name could be matched wrongly; otherwise FullName is sent.
-                        // If only VendorListId is given, the else branch dereferences a null
-                        // VendorRefID and the catch reports checkpoint "VendorRefID".
-                        if (BillData["VendorRefID"] != null && BillData["VendorRefID"].ToString().Contains("&") && !string.IsNullOrWhiteSpace(BillData["VendorListId"]))
+                        // because the name could be matched wrongly, as is a ListID given without
+                        // a name; otherwise FullName is sent.
+                        if ((BillData["VendorRefID"] == null || BillData["VendorRefID"].ToString().Contains("&")) && !string.IsNullOrWhiteSpace(BillData["VendorListId"]))
                         {
                             sbXmlRequest.Append("<ListID>" + SecurityElement.Escape(BillData["VendorListId"].ToString()) + "</ListID>");
                         }
@@ -243,12 +242,12 @@ namespace QBDCls.QBClass
                 sbXmlRequest.Append("<MaxReturned>500</MaxReturned>");
 
                 // The range is written only when FromModifiedDate is present; ToModifiedDate is
-                // then expected too, and a null one yields an empty element.
+                // then written only when it is given too.
                 if (BillData["FromModifiedDate"] != null)
                 {
                     sbXmlRequest.Append("<ModifiedDateRangeFilter>");
                     sbXmlRequest.Append("<FromModifiedDate>" + SecurityElement.Escape(BillData["FromModifiedDate"]) + "</FromModifiedDate>");
-                    sbXmlRequest.Append("<ToModifiedDate>" + SecurityElement.Escape(BillData["ToModifiedDate"]) + "</ToModifiedDate>");
+                    if (BillData["ToModifiedDate"] != null) sbXmlRequest.Append("<ToModifiedDate>" + SecurityElement.Escape(BillData["ToModifiedDate"]) + "</ToModifiedDate>");
                     sbXmlRequest.Append("</ModifiedDateRangeFilter>");
                 }
                 sbXmlRequest.Append("<IncludeLineItems>true</IncludeLineItems>");
@@ -308,11 +307,11 @@ namespace QBDCls.QBClass
                         if (node["BankAccountRef"] != null)
                         {
                             newRow["BankAccountRefId"] = node["BankAccountRef"].SelectSingleNode("ListID") == null ? "" : node["BankAccountRef"].SelectSingleNode("ListID").InnerXml;
-                            newRow["BankAccountRefName"] = node["BankAccountRef"].SelectSingleNode("FullName") == null ? "" : node["BankAccountRef"].SelectSingleNode("FullName").InnerXml;
+                            newRow["BankAccountRefName"] = node["BankAccountRef"].SelectSingleNode("FullName") == null ? "" : node["BankAccountRef"].SelectSingleNode("FullName").InnerText;
                         }
                         newRow["Amount"] = node["Amount"] == null ? "" : node["Amount"].InnerXml;
-                        newRow["RefNumber"] = node["RefNumber"] == null ? "" : node["RefNumber"].InnerXml;
-                        newRow["Memo"] = node["Memo"] == null ? "" : node["Memo"].InnerXml;
+                        newRow["RefNumber"] = node["RefNumber"] == null ? "" : node["RefNumber"].InnerText;
+                        newRow["Memo"] = node["Memo"] == null ? "" : node["Memo"].InnerText;
                         HelpClass.dtBillPay.Rows.Add(newRow);
                     }
                     if (Path == "BillPaymentCreditAddRs")
@@ -323,9 +322,8 @@ namespace QBDCls.QBClass
                     {
                         returnValue.dicResult.Add("Status", "Find BillPayment");
                     }
-                    // i holds the last index, so for 3 payments the text reads "2 Payments
-                    // Serialized".
-                    checkpoint = string.Format("Serialization Finished, {0} Payments Serialized", i);
+                    // i holds the last index, so the count is i + 1.
+                    checkpoint = string.Format("Serialization Finished, {0} Payments Serialized", i + 1);
 
                 }
                 else
@@ -338,7 +336,7 @@ namespace QBDCls.QBClass
             }
             catch (Exception ex)
             {
-                var retEx = new Exception("Extract Resposne Exception. " + ex.Message, ex);
+                var retEx = new Exception("Extract Resposne Exception. " + ex.Message + ", Checkpoint: " + checkpoint, ex);
                 returnValue.Exception = retEx;
                 // The wrapped exception is rethrown, so the caller's catch sets Status and this
                 // returnValue is discarded.

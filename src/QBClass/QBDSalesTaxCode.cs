@@ -19,9 +19,8 @@ namespace QBDCls.QBClass
 
         private static void ClearVariables()
         {
-            // Unlike the other classes, this one empties the shared result at the start of every
-            // call.
-            dicResult.Clear();
+            // Every call starts a new result collection.
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -43,7 +42,7 @@ namespace QBDCls.QBClass
             }
             catch (Exception ex)
             {
-                dicResult.Add("Status", "Error :" + ex.Message);
+                dicResult.Add("Status", "Error: " + ex.Message);
             }
             return dicResult;
         }
@@ -83,10 +82,9 @@ namespace QBDCls.QBClass
             // per message.
             sbXmlRequest.Append("<SalesTaxCodeQueryRq requestID = \"0\">");
 
-            if (retInvoice["FromModifiedDate"] != null)
+            if (retInvoice["FromModifiedDate"] != null || retInvoice["ToModifiedDate"] != null)
             {
-                // The inner check repeats the outer one; ToModifiedDate is written on its own only
-                // when present.
+                // Each bound is written only when present.
                 if (retInvoice["FromModifiedDate"] != null) sbXmlRequest.Append("<FromModifiedDate>" + SecurityElement.Escape(retInvoice["FromModifiedDate"]) + "</FromModifiedDate>");
                 if (retInvoice["ToModifiedDate"] != null) sbXmlRequest.Append("<ToModifiedDate>" + SecurityElement.Escape(retInvoice["ToModifiedDate"]) + "</ToModifiedDate>");
             }
@@ -148,7 +146,7 @@ namespace QBDCls.QBClass
                             XmlNode node = nodeListORStatement[i];
                             var newRow = HelpClass.dtSalesTaxCode.NewRow();
                             newRow["ListID"] = node["ListID"] == null ? "" : node["ListID"].InnerXml;
-                            newRow["Name"] = node["Name"] == null ? "" : node["Name"].InnerXml;
+                            newRow["Name"] = node["Name"] == null ? "" : node["Name"].InnerText;
                             newRow["IsActive"] = node["IsActive"] == null ? "" : node["IsActive"].InnerXml;
                             HelpClass.dtSalesTaxCode.Rows.Add(newRow);
                         }

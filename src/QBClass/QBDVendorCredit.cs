@@ -23,10 +23,11 @@ namespace QBDCls.QBClass
         public const string Result_QuerySuccess = "Update Credit";
 
         /// <summary>
-        /// dicResult is not cleared here; each public method clears it itself.
+        /// Starts a new dicResult, so a result returned earlier is not cleared by later calls.
         /// </summary>
         private static void ClearVariables()
         {
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -107,7 +108,8 @@ namespace QBDCls.QBClass
                 if (InvoiceData["VendorRefID"] != null || InvoiceData["VendorListId"] != null)
                 {
                     sbXmlRequest.Append("<VendorRef>");
-                    if (InvoiceData["VendorRefID"] != null && InvoiceData["VendorRefID"].ToString().Contains("&") && !string.IsNullOrWhiteSpace(InvoiceData["VendorListId"]))
+                    // The ListID is sent when one is given and the name is missing or holds "&".
+                    if ((InvoiceData["VendorRefID"] == null || InvoiceData["VendorRefID"].ToString().Contains("&")) && !string.IsNullOrWhiteSpace(InvoiceData["VendorListId"]))
                     {
                         sbXmlRequest.Append("<ListID>" + SecurityElement.Escape(InvoiceData["VendorListId"].ToString()) + "</ListID>");
                     }

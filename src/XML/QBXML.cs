@@ -122,12 +122,12 @@ namespace QBDCls.XML {
     public class QBXMLQBXMLMsgsRsItemInventoryQueryRs {
         
         /// <summary>
-        /// requestID and statusCode are bytes, so a value above 255 or a negative value in the
-        /// reply makes deserialization throw.
+        /// requestID is a byte, so a value above 255 or a negative value in the reply makes
+        /// deserialization throw; statusCode is an int, as codes such as 3100 exceed a byte.
         /// </summary>
         private byte requestIDField;
         
-        private byte statusCodeField;
+        private int statusCodeField;
         
         private string statusSeverityField;
         
@@ -144,7 +144,7 @@ namespace QBDCls.XML {
         }
         
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public byte statusCode {
+        public int statusCode {
             get {
                 return this.statusCodeField;
             }
@@ -184,7 +184,7 @@ namespace QBDCls.XML {
         
         private byte requestIDField;
         
-        private byte statusCodeField;
+        private int statusCodeField;
         
         private string statusSeverityField;
         
@@ -201,7 +201,7 @@ namespace QBDCls.XML {
         }
         
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public byte statusCode {
+        public int statusCode {
             get {
                 return this.statusCodeField;
             }
@@ -241,7 +241,7 @@ namespace QBDCls.XML {
         
         private byte requestIDField;
         
-        private byte statusCodeField;
+        private int statusCodeField;
         
         private string statusSeverityField;
         
@@ -258,7 +258,7 @@ namespace QBDCls.XML {
         }
         
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public byte statusCode {
+        public int statusCode {
             get {
                 return this.statusCodeField;
             }
@@ -300,7 +300,7 @@ namespace QBDCls.XML {
         
         private byte requestIDField;
         
-        private byte statusCodeField;
+        private int statusCodeField;
         
         private string statusSeverityField;
         
@@ -331,7 +331,7 @@ namespace QBDCls.XML {
         }
         
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public byte statusCode {
+        public int statusCode {
             get {
                 return this.statusCodeField;
             }
@@ -600,7 +600,7 @@ namespace QBDCls.XML {
         
         private byte requestIDField;
         
-        private byte statusCodeField;
+        private int statusCodeField;
         
         private string statusSeverityField;
         
@@ -617,7 +617,7 @@ namespace QBDCls.XML {
         }
         
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public byte statusCode {
+        public int statusCode {
             get {
                 return this.statusCodeField;
             }
@@ -658,7 +658,7 @@ namespace QBDCls.XML {
         
         private byte requestIDField;
         
-        private byte statusCodeField;
+        private int statusCodeField;
         
         private string statusSeverityField;
         
@@ -675,7 +675,7 @@ namespace QBDCls.XML {
         }
         
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public byte statusCode {
+        public int statusCode {
             get {
                 return this.statusCodeField;
             }

@@ -13,11 +13,11 @@ namespace QBDCls.XML {
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
     public class QBXMLQBXMLMsgsRsItemDiscountQueryRs {
         /// <summary>
-        /// Declared as byte, so a requestID or statusCode attribute above 255 or not numeric makes
-        /// deserialization fail for the whole reply.
+        /// requestID is declared as byte, so a requestID above 255 or not numeric makes
+        /// deserialization fail for the whole reply; statusCode is an int, as codes exceed 255.
         /// </summary>
         private byte requestIDField;
-        private byte statusCodeField;
+        private int statusCodeField;
         
         private string statusSeverityField;
         
@@ -35,7 +35,7 @@ namespace QBDCls.XML {
         
 
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public byte statusCode {
+        public int statusCode {
             get {
                 return this.statusCodeField;
             }

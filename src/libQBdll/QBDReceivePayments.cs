@@ -3,6 +3,7 @@ using System.Text;
 using System.Xml;
 using System.Collections.Specialized;
 using System.Data;
+using System.Security;
 using System.Windows.Forms;
 using QBDCls;
 using QBDCls.Models;
@@ -17,8 +18,8 @@ namespace libQBdll
     public static class QBDReceivePayments
     {
         /// <summary>
-        /// Shared result collection. Each public method clears it first and returns this same
-        /// instance, so a caller holding an earlier result sees it emptied by the next call.
+        /// Shared result field. Each public method starts a new collection first, so a caller
+        /// holding an earlier result keeps it.
         /// </summary>
         private static NameValueCollection dicResult = new NameValueCollection();
         public static string Success_Get = "Get ReceiptPayments";
@@ -43,7 +44,7 @@ namespace libQBdll
         /// </summary>
         private static void ClearVariables()
         {
-            dicResult.Clear();
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -95,8 +96,8 @@ namespace libQBdll
         /// <param name="ReceiptPaymentsData">the payment data to convert into a XML Request.</param>
         private static string GenerateXmlRequest_AddReceiptPayments(NameValueCollection ReceiptPaymentsData)
         {
-            // Field values are appended as raw text without XML escaping, so a value holding "<"
-            // or "&" yields a request the parser cannot read.
+            // Names, numbers and the memo are XML-escaped, so a value holding "<" or "&" is sent
+            // as text.
             StringBuilder s = new StringBuilder();
             s.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
             s.Append("<?qbxml version=\"" + HelpClass.QBVersion + "\"?>");
@@ -112,7 +113,7 @@ namespace libQBdll
                 if (ReceiptPaymentsData["CustomerRefID"] != null)
                     s.Append("<ListID>" + ReceiptPaymentsData["CustomerRefID"].ToString() + "</ListID>");
                 if (ReceiptPaymentsData["CustomerRef"] != null)
-                    s.Append("<FullName>" + ReceiptPaymentsData["CustomerRef"].ToString() + "</FullName>");
+                    s.Append("<FullName>" + SecurityElement.Escape(ReceiptPaymentsData["CustomerRef"].ToString()) + "</FullName>");
                 s.Append("</CustomerRef>");
             }
             if (ReceiptPaymentsData["ARAccountRefId"]!= null)
@@ -127,17 +128,17 @@ namespace libQBdll
                 s.Append("<TxnDate>" + ReceiptPaymentsData["TxnDate"].ToString() + "</TxnDate>");
             // The caller's "DocNumber" key maps to the qbXML RefNumber element.
             if (ReceiptPaymentsData["DocNumber"] != null)
-                s.Append("<RefNumber>" + ReceiptPaymentsData["DocNumber"].ToString() + "</RefNumber>");
+                s.Append("<RefNumber>" + SecurityElement.Escape(ReceiptPaymentsData["DocNumber"].ToString()) + "</RefNumber>");
             if (ReceiptPaymentsData["TotalAmt"] != null)
                 s.Append("<TotalAmount>" + ReceiptPaymentsData["TotalAmt"].ToString() + "</TotalAmount>");
             if (ReceiptPaymentsData["PaymentMethod"] != null)
             {
                 s.Append("<PaymentMethodRef>");
-                s.Append("<FullName>" + ReceiptPaymentsData["PaymentMethod"].ToString() + "</FullName>");
+                s.Append("<FullName>" + SecurityElement.Escape(ReceiptPaymentsData["PaymentMethod"].ToString()) + "</FullName>");
                 s.Append("</PaymentMethodRef>");
             }
             if (ReceiptPaymentsData["PrivateNote"] != null)
-                s.Append("<Memo>" + ReceiptPaymentsData["PrivateNote"].ToString() + "</Memo>");
+                s.Append("<Memo>" + SecurityElement.Escape(ReceiptPaymentsData["PrivateNote"].ToString()) + "</Memo>");
             if(ReceiptPaymentsData["DepositToAccountRef"]!=null || ReceiptPaymentsData["DepositToAccountRefId"]!=null)
             {
                 s.Append("<DepositToAccountRef>");
@@ -147,7 +148,7 @@ namespace libQBdll
                 }
                 if (ReceiptPaymentsData["DepositToAccountRef"] != null)
                 {                    
-                    s.Append("<FullName>" + ReceiptPaymentsData["DepositToAccountRef"].ToString() + "</FullName>");
+                    s.Append("<FullName>" + SecurityElement.Escape(ReceiptPaymentsData["DepositToAccountRef"].ToString()) + "</FullName>");
                 }
                 s.Append("</DepositToAccountRef>");
             }
@@ -253,7 +254,7 @@ namespace libQBdll
                 }
                 else if (ReceiptPaymentsData["RefNumber"] != null)
                 {
-                    s.Append("<RefNumber>" + ReceiptPaymentsData["RefNumber"] + "</RefNumber>");
+                    s.Append("<RefNumber>" + SecurityElement.Escape(ReceiptPaymentsData["RefNumber"]) + "</RefNumber>");
                 }
                 else
                 {
@@ -261,12 +262,12 @@ namespace libQBdll
                 }
               
                 // Only the "From" key decides whether the filter is written. A missing "To" value
-                // still emits an empty ToModifiedDate element.
+                // is left out.
                 if (ReceiptPaymentsData["FromModifiedDate"] != null)
                 {
                     s.Append("<ModifiedDateRangeFilter>");
                     s.Append("<FromModifiedDate>" + ReceiptPaymentsData["FromModifiedDate"] + "</FromModifiedDate>");
-                    s.Append("<ToModifiedDate>" + ReceiptPaymentsData["ToModifiedDate"] + "</ToModifiedDate>");
+                    if (ReceiptPaymentsData["ToModifiedDate"] != null) s.Append("<ToModifiedDate>" + ReceiptPaymentsData["ToModifiedDate"] + "</ToModifiedDate>");
                     s.Append("</ModifiedDateRangeFilter>");
                 }
                 // The transaction date range follows the same rule: it is keyed on the From value
@@ -275,7 +276,7 @@ namespace libQBdll
                 {
                     s.Append("<TxnDateRangeFilter>");
                     s.Append("<FromTxnDate>" + ReceiptPaymentsData["TxnDateRangeFilter_From"] + "</FromTxnDate>");
-                    s.Append("<ToTxnDate>" + ReceiptPaymentsData["TxnDateRangeFilter_To"] + "</ToTxnDate>");
+                    if (ReceiptPaymentsData["TxnDateRangeFilter_To"] != null) s.Append("<ToTxnDate>" + ReceiptPaymentsData["TxnDateRangeFilter_To"] + "</ToTxnDate>");
                     s.Append("</TxnDateRangeFilter>");
                 }
 
@@ -365,23 +366,23 @@ namespace libQBdll
                     if (ReceiptPaymentsData["CustomerRefID"] != null)
                         s.Append("<ListID>" + ReceiptPaymentsData["CustomerRefID"].ToString() + "</ListID>");
                     if (ReceiptPaymentsData["CustomerRef"] != null)
-                        s.Append("<FullName>" + ReceiptPaymentsData["CustomerRef"].ToString() + "</FullName>");
+                        s.Append("<FullName>" + SecurityElement.Escape(ReceiptPaymentsData["CustomerRef"].ToString()) + "</FullName>");
                     s.Append("</CustomerRef>");
                 }
                 if (ReceiptPaymentsData["TxnDate"]!= null)
                     s.Append("<TxnDate>" + ReceiptPaymentsData["TxnDate"].ToString() + "</TxnDate>");
                 if (ReceiptPaymentsData["DocNumber"] != null)
-                    s.Append("<RefNumber>" + ReceiptPaymentsData["DocNumber"].ToString() + "</RefNumber>");
+                    s.Append("<RefNumber>" + SecurityElement.Escape(ReceiptPaymentsData["DocNumber"].ToString()) + "</RefNumber>");
                 if (ReceiptPaymentsData["TotalAmt"] != null)
                     s.Append("<TotalAmount>" + ReceiptPaymentsData["TotalAmt"].ToString() + "</TotalAmount>");
                 if (ReceiptPaymentsData["PaymentMethod"] != null)
                 {
                     s.Append("<PaymentMethodRef>");
-                    s.Append("<FullName>" + ReceiptPaymentsData["PaymentMethod"].ToString() + "</FullName>");
+                    s.Append("<FullName>" + SecurityElement.Escape(ReceiptPaymentsData["PaymentMethod"].ToString()) + "</FullName>");
                     s.Append("</PaymentMethodRef>");
                 }
                 if (ReceiptPaymentsData["PrivateNote"] != null)
-                    s.Append("<Memo>" + ReceiptPaymentsData["PrivateNote"].ToString() + "</Memo>");
+                    s.Append("<Memo>" + SecurityElement.Escape(ReceiptPaymentsData["PrivateNote"].ToString()) + "</Memo>");
                 if (ReceiptPaymentsData["DepositToAccountRef"] != null || ReceiptPaymentsData["DepositToAccountRefId"] != null)
                 {
                     s.Append("<DepositToAccountRef>");
@@ -391,7 +392,7 @@ namespace libQBdll
                     }
                     if (ReceiptPaymentsData["DepositToAccountRef"] != null)
                     {
-                        s.Append("<FullName>" + ReceiptPaymentsData["DepositToAccountRef"].ToString() + "</FullName>");
+                        s.Append("<FullName>" + SecurityElement.Escape(ReceiptPaymentsData["DepositToAccountRef"].ToString()) + "</FullName>");
                     }
                     s.Append("</DepositToAccountRef>");
                 }
@@ -424,7 +425,7 @@ namespace libQBdll
 
                 if (xmlNodeList.Count > 0)
                 {
-                    // If no record matches the filter, nothing is added, not even a Status entry.
+                    // If no record matches the filter, the no-match status is added.
                     if (ReceiptPayments != "")
                     {
                         for (int i = 0; i < xmlNodeList.Count; i++)
@@ -433,7 +434,7 @@ namespace libQBdll
 
                             // A RefNumber match is checked before Memo within each record, but the
                             // first record matching either one wins.
-                            if (node["RefNumber"]?.InnerXml?.ToLower() == ReceiptPayments.ToLower()) //using null conditional operator here.
+                            if (node["RefNumber"]?.InnerText?.ToLower() == ReceiptPayments.ToLower()) //using null conditional operator here.
                             {
                                 dicResult.Add("Status", Success_Get);
                                 dicResult.Add("RefNumber", node["RefNumber"] == null ? "" : node["RefNumber"].InnerXml);
@@ -445,7 +446,7 @@ namespace libQBdll
 
                                 break;
                             }
-                            else if (node["Memo"]?.InnerXml?.ToLower() == ReceiptPayments.ToLower()) //using null conditional operator here.
+                            else if (node["Memo"]?.InnerText?.ToLower() == ReceiptPayments.ToLower()) //using null conditional operator here.
                             {
                                 dicResult.Add("Status", "Get ReceiptPayments");
                                 dicResult.Add("RefNumber", node["RefNumber"] == null ? "" : node["RefNumber"].InnerXml);
@@ -455,6 +456,8 @@ namespace libQBdll
                                 break;
                             }
                         }
+                        if (dicResult["Status"] == null)
+                            dicResult.Add("Status", Query_NoMatch);
                     }
                     else
                     {

@@ -37,7 +37,8 @@ namespace Interop.QBFC16
         }
 
         /// <summary>
-        /// Answers each request of the message set in order; throws on text that is not qbXML.
+        /// Answers each request of the message set in order; throws on text that is not qbXML or
+        /// that holds an empty date.
         /// </summary>
         public string Process(string request)
         {
@@ -81,6 +82,9 @@ namespace Interop.QBFC16
 
         private List<XElement> Query(XElement rq, string type)
         {
+            // QuickBooks's schema check refuses an empty date, and with it the whole message set.
+            if (rq.Descendants().Any(e => e.Name.LocalName.EndsWith("Date") && e.Value == ""))
+                throw new XmlException("The request holds an empty date element.");
             var found = _records.Elements(type + "Ret").Where(r => Matches(r, rq));
             if (rq.Element("MaxReturned") != null) found = found.Take(int.Parse(Value(rq, "MaxReturned")));
             bool withLines = Value(rq, "IncludeLineItems") != "false" && Value(rq, "IncludeLineItems") != "0";
@@ -114,7 +118,7 @@ namespace Interop.QBFC16
 
         /// <summary>
         /// Compares at the precision of each bound, so a bound that is a date alone takes in the
-        /// whole day; an empty bound is no bound.
+        /// whole day; an absent bound is no bound.
         /// </summary>
         private static bool InRange(string value, string from, string to)
         {
@@ -181,7 +185,10 @@ namespace Interop.QBFC16
             {
                 if (field.Name.LocalName.EndsWith("LineMod"))
                 {
-                    var line = Find(record.Elements().Where(IsLine), "TxnLineID", Value(field, "TxnLineID"));
+                    // TxnLineID -1 adds the line as a new one.
+                    var line = Value(field, "TxnLineID") == "-1" ? AsRet(new XElement(field.Name.LocalName.Replace("Mod", "Add"))) : Find(record.Elements().Where(IsLine), "TxnLineID", Value(field, "TxnLineID"));
+                    if (line.Parent == null) record.Add(line);
+                    field.Element("TxnLineID")?.Remove();
                     foreach (var lineField in field.Elements()) Replace(line, lineField);
                 }
                 else Replace(record, field);

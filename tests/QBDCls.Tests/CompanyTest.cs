@@ -30,6 +30,7 @@ namespace QBDCls.Tests
         /// <summary>Replaces the company with one holding only the given records.</summary>
         protected void UseCompany(string records)
         {
+            QBDConnection.Close_QBConnection();
             HelpClass.QBCompanyFile = Folder + "small.xml";
             File.WriteAllText(HelpClass.QBCompanyFile, "<QBCompany>" + records + "</QBCompany>");
         }

@@ -39,6 +39,12 @@ namespace QBDCls.Tests
             Assert.Equal("Find CreditMemo", byRef["Status"]);
             Assert.Equal(txnId, byRef["TxnID"]);
             Assert.Equal(txnId, QBDCreditMemo.Query_CreditMemo(new NameValueCollection(), "Return 5")["TxnID"]);
+
+            var noRef = QBDCreditMemo.Add_QBCreditMemo(new NameValueCollection { { "CustomerRef", "Acme Corp" }, { "Memo", "No ref" } });
+            Assert.Equal("Add CreditMemo", noRef["Status"]);
+            var byMemo = QBDCreditMemo.Query_CreditMemo(new NameValueCollection { { "TxnID", noRef["TxnID"] } }, "no ref");
+            Assert.Equal("Find CreditMemo", byMemo["Status"]);
+            Assert.Equal("", byMemo["RefNumber"]);
         }
 
         [Fact]
@@ -49,10 +55,11 @@ namespace QBDCls.Tests
             var lines = got["TxnLineID"].Split(',').ToList();
             var modified = QBDCreditMemo.Mod_CreditMemo(new NameValueCollection
             {
-                { "TxnID", txnId }, { "EditSequence", got["EditSequence"] }, { "ItemsInfo", "Widget=Returned=2=10.00" },
+                { "TxnID", txnId }, { "EditSequence", got["EditSequence"] }, { "ItemsInfo", "Widget=Returned=2=10.00^Consulting=Refund=1=5.00" },
             }, lines);
             Assert.Equal("Update CreditMemo", modified["Status"]);
             Assert.Equal(txnId, modified["TxnID"]);
+            Assert.Equal(2, QBDCreditMemo.Query_CreditMemo(new NameValueCollection { { "TxnID", txnId } })["TxnLineID"].Split(',').Length);
         }
 
         private string AddJournal(string itemsInfo)
@@ -71,6 +78,11 @@ namespace QBDCls.Tests
         {
             string txnId = AddJournal("Debit=Utilities==75.00^Credit=Checking==75.00");
             Assert.Equal(txnId, QBDJounralEntry.Query_QBJournalEntry(new NameValueCollection { { "RefNumber", "JE-1" } })["TxnID"]);
+
+            var bare = QBDJounralEntry.Add_QBJournalEntry(new NameValueCollection { { "ItemsInfo", "Debit=Utilities==5.00^Credit=Checking==5.00" } });
+            Assert.Equal("Add Journal", bare["Status"]);
+            Assert.Equal("", bare["RefNumber"]);
+            Assert.Equal("Get Journal", QBDJounralEntry.Query_QBJournalEntry(new NameValueCollection { { "TxnID", bare["TxnID"] } })["Status"]);
         }
 
         [Fact]

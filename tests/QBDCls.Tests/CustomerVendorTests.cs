@@ -24,6 +24,11 @@ namespace QBDCls.Tests
 
             Assert.Contains("<CustomerRet>", QBDCustomer.Retrieve_Customers_Full_Raw(new NameValueCollection()));
             Assert.Single(HelpClass.dtCustomer.Rows);
+
+            string Ext(string name, string value) => "<DataExtRet><OwnerID>0</OwnerID><DataExtName>" + name + "</DataExtName><DataExtValue>" + value + "</DataExtValue></DataExtRet>";
+            UseCompany("<CustomerRet><ListID>1</ListID><Name>Ext</Name>" + Ext("Region", "North") + Ext("RTQBID", "77") + "</CustomerRet>");
+            QBDCustomer.Retrieve_Customers_Full(new NameValueCollection());
+            Assert.Equal("77", HelpClass.dtCustomer.Rows[0]["RTQBID"]);
         }
 
         [Fact]
@@ -58,6 +63,9 @@ namespace QBDCls.Tests
             Assert.Equal(brown, QBDCustomer.CheckCustomer_Exists_ByName("Brown")["ListID"]);
 
             Assert.Equal("No Customer Found", QBDCustomer.CheckCustomer_Exists_ByName("Nobody")["Status"]);
+
+            string ampersand = QBDCustomer.AddCustomer(new NameValueCollection { { "Name", "Lee & Sons" } })["ListID"];
+            Assert.Equal(ampersand, QBDCustomer.CheckCustomer_Exists_ByName("Lee & Sons")["ListID"]);
         }
 
         [Fact]

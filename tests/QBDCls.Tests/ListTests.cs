@@ -1,5 +1,7 @@
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using QBDCls;
 using QBDCls.QBClass;
 using QBSyncData.QBClass;
@@ -39,6 +41,11 @@ namespace QBDCls.Tests
             var top = QBDAccount.CheckAccounts_Exists_ByName("utilities", "");
             Assert.Equal("80000005-1700000000", top["ListID"]);
             Assert.Equal("Expense", top["AccountType"]);
+
+            string Account(string id, string name, string parent) => "<AccountRet><ListID>" + id + "</ListID><EditSequence>1</EditSequence><Name>" + name +
+                "</Name><AccountType>Expense</AccountType>" + (parent == null ? "" : "<ParentRef><ListID>" + parent + "</ListID></ParentRef>") + "</AccountRet>";
+            UseCompany(Account("1", "Rent", null) + Account("2", "Office", null) + Account("3", "Rent", "2"));
+            Assert.Equal("3", QBDAccount.CheckAccounts_Exists_ByName("Rent", "2")["ListID1"]);
         }
 
         [Fact]
@@ -68,6 +75,10 @@ namespace QBDCls.Tests
             Assert.Equal(listId, modified["ListID"]);
             Assert.NotEqual(editSequence, modified["EditSequence"]);
             Assert.Equal(listId, QBDAccount.CheckAccounts_Exists_ByName("Cash Box", "")["ListID"]);
+
+            var ampersand = QBDAccount.AddAccounts(new NameValueCollection { { "Name", "R&D" }, { "AccountType", "Expense" } });
+            Assert.Equal("Add Accounts", ampersand["Status"]);
+            Assert.Equal(ampersand["ListID"], QBDAccount.CheckAccounts_Exists_ByName("R&D", "")["ListID"]);
         }
 
         [Fact]
@@ -88,6 +99,16 @@ namespace QBDCls.Tests
             }, rows);
             Assert.Equal(8, QBDAllItems_Retrieve.GetCountAdd());
             Assert.Contains("<ItemServiceRet>", QBDAllItems_Retrieve.RetrieveAllItems_Raw(new NameValueCollection()));
+        }
+
+        [Fact]
+        public void ItemReplyTypes_ReadStatusCodesAboveAByte()
+        {
+            const string reply = "<QBXML><QBXMLMsgsRs><ItemServiceQueryRs requestID=\"0\" statusCode=\"500\" statusSeverity=\"Warn\" statusMessage=\"Some\"/>" +
+                "<ItemDiscountQueryRs requestID=\"0\" statusCode=\"3100\" statusSeverity=\"Error\" statusMessage=\"In use\"/></QBXMLMsgsRs></QBXML>";
+            var qbxml = (QBDCls.XML.QBXML)new XmlSerializer(typeof(QBDCls.XML.QBXML)).Deserialize(new StringReader(reply));
+            Assert.Equal(500, qbxml.QBXMLMsgsRs.ItemServiceQueryRs.statusCode);
+            Assert.Equal(3100, qbxml.QBXMLMsgsRs.ItemDiscountQueryRs.statusCode);
         }
 
         [Fact]
@@ -116,6 +137,11 @@ namespace QBDCls.Tests
             Assert.Equal("Retail", online["ParentRefName"]);
             Assert.Equal("Retail:Online", online["FullName"]);
             Assert.Equal(2, HelpClass.dtClass.Rows.Count);
+
+            UseCompany("<ClassRet><ListID>2</ListID><Name>Sub</Name><ParentRef><ListID>1</ListID></ParentRef></ClassRet>");
+            Assert.Equal("Find Class", QBDClass.Retrieve_QBClass_Full(new NameValueCollection())["Status"]);
+            Assert.Equal("1", HelpClass.dtClass.Rows[0]["ParentRef"]);
+            Assert.Equal("", HelpClass.dtClass.Rows[0]["ParentRefName"]);
         }
     }
 }

@@ -25,6 +25,10 @@ namespace QBDCls.Tests
         {
             string txnId = AddPayment();
             Assert.Equal(txnId, QBDReceivePayments.Query_QBReceivePayments(new NameValueCollection { { "TxnID", txnId } }, "PAY-1").dicResult["TxnID"]);
+
+            var ampersand = QBDReceivePayments.Add_QBReceiptPayments(new NameValueCollection { { "CustomerRef", "Lee & Sons" }, { "PrivateNote", "Cash <5 & 6>" } });
+            Assert.Equal("Add ReceiptPayments", ampersand["Status"]);
+            Assert.Equal(ampersand["TxnID"], QBDReceivePayments.Query_QBReceivePayments(new NameValueCollection(), "Cash <5 & 6>").dicResult["TxnID"]);
         }
 
         [Fact]
@@ -87,6 +91,11 @@ namespace QBDCls.Tests
             Assert.Equal("Get Bill", got["Status"]);
             Assert.Equal("B-1", got["RefNumber"]);
             Assert.NotEmpty(got["TxnLineID"]);
+
+            string noRef = QBDBill.Add_QBBill(new NameValueCollection { { "VendorRefID", "Bolt Supplies" }, { "ItemsInfo", "80000011-1700000000=Nuts=1" } })["TxnID"];
+            var noRefGot = QBDBill.Query_QBBill(new NameValueCollection { { "TxnID", noRef } });
+            Assert.Equal("Get Bill", noRefGot["Status"]);
+            Assert.Equal("", noRefGot["RefNumber"]);
         }
 
         [Fact]
@@ -99,7 +108,8 @@ namespace QBDCls.Tests
                 { "TxnID", txnId }, { "EditSequence", got["EditSequence"] }, { "TxnLineID", got["TxnLineID"] }, { "TotalCost", "45.00" },
             });
             Assert.Equal("Update Bill", modified["Status"]);
-            Assert.Contains("<Cost>45.00</Cost>", QBDBill.QBResponse);
+            Assert.Contains("<Amount>45.00</Amount>", QBDBill.QBResponse);
+            Assert.Contains("<Cost>4.00</Cost>", QBDBill.QBResponse);
         }
 
         private NameValueCollection Payment(string billId, string refNumber, string amount)
@@ -120,6 +130,23 @@ namespace QBDCls.Tests
             Assert.Equal("CHK-1", row["RefNumber"]);
             Assert.Equal("40.00", row["Amount"]);
             Assert.Equal("Checking", row["BankAccountRefName"]);
+
+            var memo = Payment(AddBill(), "CHK-2", "1.00");
+            memo.Add("Memo", "Nuts & bolts");
+            QBDBillPaymentCheck.Run_Add(memo);
+            Assert.Equal("Nuts & bolts", HelpClass.dtBillPay.Rows[0]["Memo"]);
+        }
+
+        [Fact]
+        public void PaymentsAndVendorCredits_TakeTheVendorByListIDAlone()
+        {
+            var payment = new NameValueCollection { { "TxnID", AddBill() }, { "VendorListId", "80000061-1700000000" }, { "PaymentAmount", "1.00" } };
+            Assert.Equal("Add BillPayment", QBDBillPaymentCheck.Run_Add(payment).dicResult["Status"]);
+            Assert.Contains("<PayeeEntityRef><ListID>80000061-1700000000</ListID></PayeeEntityRef>", QBDBillPaymentCheck.QBResponse);
+            Assert.Equal("Add BillPayment", QBDBillPaymentCredit.Run_Add(payment).dicResult["Status"]);
+            Assert.Contains("<PayeeEntityRef><ListID>80000061-1700000000</ListID></PayeeEntityRef>", QBDBillPaymentCredit.QBResponse);
+            Assert.Equal("Add Bill", QBDVendorCredit.Add_QBBillCredit(new NameValueCollection { { "VendorListId", "80000061-1700000000" } })["Status"]);
+            Assert.Contains("<VendorRef><ListID>80000061-1700000000</ListID></VendorRef>", QBDVendorCredit.QBResponse);
         }
 
         [Fact]

@@ -110,6 +110,8 @@ namespace QBDCls.Tests
             Assert.Equal("2024-07-03", HelpClass.ConvertDate_QbFormatForReceipt(date));
             Assert.Equal("2024-13-25", HelpClass.ConvertDate_QBFormat("13/25/2024"));
             Assert.Equal("", HelpClass.ConvertDate_QbFormatForReceipt("13/25/2024"));
+            Assert.Equal("2024-03-32", HelpClass.ConvertDate_QBFormat("3/32/2024"));
+            Assert.Equal("", HelpClass.ConvertDate_QBFormat("not a date"));
         }
     }
 }

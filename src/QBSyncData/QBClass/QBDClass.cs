@@ -19,12 +19,12 @@ namespace QBSyncData.QBClass
         private static string Message = "";
 
         /// <summary>
-        /// The shared result collection is not reset here. Retrieve_QBClass_Full clears it only
-        /// after the request completes, so an exception thrown before that appends to leftovers
-        /// from the last call.
+        /// Starts a new result collection, so an exception thrown before the request completes
+        /// does not append to leftovers from the last call.
         /// </summary>
         private static void ClearVariables()
         {
+            dicResult = new NameValueCollection();
             QBRequest = "";
             QBResponse = "";
             Message = "";
@@ -74,7 +74,7 @@ namespace QBSyncData.QBClass
             s.Append("<ActiveStatus>All</ActiveStatus>");
             // The modified-date bounds go straight under ClassQueryRq, without a range wrapper
             // element.
-            if (ClassData["FromModifiedDate"] != null)
+            if (ClassData["FromModifiedDate"] != null || ClassData["ToModifiedDate"] != null)
             {
                 if (ClassData["FromModifiedDate"] != null)
                     s.Append("<FromModifiedDate>" + ClassData["FromModifiedDate"] + "</FromModifiedDate>");
@@ -114,7 +114,7 @@ namespace QBSyncData.QBClass
                     if (node["ParentRef"] != null)
                         dRow["ParentRef"] = node["ParentRef"].ChildNodes[0] == null ? "" : node["ParentRef"].ChildNodes[0].InnerXml;
                     if (node["ParentRef"] != null)
-                        dRow["ParentRefName"] = node["ParentRef"].ChildNodes[0] == null ? "" : node["ParentRef"].ChildNodes[1].InnerXml;
+                        dRow["ParentRefName"] = node["ParentRef"].ChildNodes[1] == null ? "" : node["ParentRef"].ChildNodes[1].InnerXml;
                     dRow["FullName"] = node["FullName"] == null ? "" : node["FullName"].InnerXml;
                     dRow["IsActive"] = node["IsActive"] == null ? "" : node["IsActive"].InnerXml;
 
