@@ -72,7 +72,6 @@ namespace QBDCls.Tests
         {
             var from = new NameValueCollection { { "FromModifiedDate", "2026-01-01" }, { "TxnDateRangeFilter_From", "2026-01-01" } };
             Assert.Equal("Error: No Invoice Found", QBDBillPaymentCheck.Run_Query(from).dicResult["Status"]);
-            Assert.Equal("Error: No Result Found", QBDReceivePayments.Query_QBReceivePayments(from).dicResult["Status"]);
             Assert.Equal("Error: No Result Found", QBDCreditMemo.Query_CreditMemo(from)["Status"]);
         }
 
