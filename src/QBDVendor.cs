@@ -182,7 +182,7 @@ namespace QBDCls
                             }
                             if (objNode["TermsRef"] != null)
                                 objrow["TermsRef"] = (objNode["TermsRef"].ChildNodes[1] == null ? "" : objNode["TermsRef"].ChildNodes[1].InnerText);
-                            objrow["IsVendorEligibleFor1099"] = (objNode["IsVendorEligibleFor1099"] == null ? "false" : objNode["IsVendorEligibleFor1099"].InnerText);
+                            objrow["IsVendorEligibleFor1099"] = (objNode["IsVendorEligibleFor1099"] == null ? "false" : objNode["IsVendorEligibleFor1099"].InnerXml);
                             objrow["Email"] = (objNode["Email"] == null ? "" : objNode["Email"].InnerText);
 
                             if (objNode["VendorTypeRef"] != null)
