@@ -8,7 +8,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 
-#nullable disable
 namespace QBDCls;
 
 public static class QBDAllItems_Retrieve
@@ -21,10 +20,10 @@ public static class QBDAllItems_Retrieve
 
   private static void ClearVariables()
   {
-    QBDAllItems_Retrieve.dicResult = new NameValueCollection();
-    QBDAllItems_Retrieve.QBRequest = "";
-    QBDAllItems_Retrieve.QBResponse = "";
-    QBDAllItems_Retrieve.Message = "";
+    dicResult = new NameValueCollection();
+    QBRequest = "";
+    QBResponse = "";
+    Message = "";
   }
 
   /// <summary>
@@ -37,24 +36,24 @@ public static class QBDAllItems_Retrieve
   {
     // The request, response and result fields are static, so each call overwrites what the
     // previous call left behind.
-    QBDAllItems_Retrieve.ClearVariables();
+    ClearVariables();
     try
     {
-      QBDAllItems_Retrieve.QBRequest = QBDAllItems_Retrieve.BuildRetrieveItemsRequest(retdata);
-      QBDAllItems_Retrieve.QBResponse = QBDConnection.Process_QBRequest(QBDAllItems_Retrieve.QBRequest, "Items", "Retrieve All");
-      QBDAllItems_Retrieve.Message = "";
-      if (!QBDAllItems_Retrieve.Message.Contains("Error:"))
-        QBDAllItems_Retrieve.ExtractXMLResponseItem_Retrieve(QBDAllItems_Retrieve.QBResponse);
+      QBRequest = BuildRetrieveItemsRequest(retdata);
+      QBResponse = QBDConnection.Process_QBRequest(QBRequest, "Items", "Retrieve All");
+      Message = "";
+      if (!Message.Contains("Error:"))
+        ExtractXMLResponseItem_Retrieve(QBResponse);
       else
-        QBDAllItems_Retrieve.dicResult.Add("Status", QBDAllItems_Retrieve.Message);
+        dicResult.Add("Status", Message);
     }
     catch (Exception ex)
     {
       // Exceptions from building the request, the connection call or loading the XML all end up
       // here as a single status entry.
-      QBDAllItems_Retrieve.dicResult.Add("Status", "Error :" + ex.Message);
+      dicResult.Add("Status", "Error :" + ex.Message);
     }
-    return QBDAllItems_Retrieve.dicResult;
+    return dicResult;
   }
 
   /// <summary>
@@ -63,16 +62,16 @@ public static class QBDAllItems_Retrieve
   /// </summary>
   public static string RetrieveAllItems_Raw(NameValueCollection retdata)
   {
-    QBDAllItems_Retrieve.ClearVariables();
+    ClearVariables();
     try
     {
-      QBDAllItems_Retrieve.QBRequest = QBDAllItems_Retrieve.BuildRetrieveItemsRequest(retdata);
-      QBDAllItems_Retrieve.QBResponse = QBDConnection.Process_QBRequest(QBDAllItems_Retrieve.QBRequest, "Items", "Retrieve All");
-      return QBDAllItems_Retrieve.QBResponse;
+      QBRequest = BuildRetrieveItemsRequest(retdata);
+      QBResponse = QBDConnection.Process_QBRequest(QBRequest, "Items", "Retrieve All");
+      return QBResponse;
     }
     catch (Exception ex)
     {
-      QBDAllItems_Retrieve.dicResult.Add("Status", "Error :" + ex.Message);
+      dicResult.Add("Status", "Error :" + ex.Message);
     }
     return "No Result";
   }
@@ -197,7 +196,7 @@ public static class QBDAllItems_Retrieve
   {
     // Reset here so that GetCountAdd reports only the rows added from this response, not a running
     // total across calls.
-    QBDAllItems_Retrieve._countAdd = 0;
+    _countAdd = 0;
     // The shared item table is emptied before parsing, so after this call it holds only items from
     // this response.
     HelpClass.Clear_Intialize_Table("RI");
@@ -207,7 +206,7 @@ public static class QBDAllItems_Retrieve
     // RetrieveAllItems turns that into an "Error :" status entry.
     XmlDocument xmlDocument = new XmlDocument();
     xmlDocument.LoadXml(XMLResponse);
-    XmlNodeList xmlNodeList = (XmlNodeList) null;
+    XmlNodeList xmlNodeList = null;
     // Each item kind is parsed in its own try block. If one node lacks a required child such as
     // IsActive, Name, ListID or EditSequence, the exception stops only that kind's loop. Rows
     // already added stay in the table, and the other kinds are still read.
@@ -224,7 +223,7 @@ public static class QBDAllItems_Retrieve
           if (selectNode["SalesPrice"] != null)
             Price = selectNode["SalesPrice"].InnerXml;
           ACTIVE = selectNode["IsActive"].InnerXml;
-          QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemInventory", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
+          AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemInventory", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
         }
       }
     }
@@ -242,7 +241,7 @@ public static class QBDAllItems_Retrieve
           if (selectNode["SalesPrice"] != null)
             Price = selectNode["SalesPrice"].InnerXml;
           ACTIVE = selectNode["IsActive"].InnerXml;
-          QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemInventoryAssembly", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
+          AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemInventoryAssembly", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
         }
       }
     }
@@ -265,7 +264,7 @@ public static class QBDAllItems_Retrieve
               Price = selectNode["SalesOrPurchase"].SelectSingleNode("Price").InnerXml;
           }
           ACTIVE = selectNode["IsActive"].InnerXml;
-          QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemOtherCharge", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
+          AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemOtherCharge", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
         }
       }
     }
@@ -286,7 +285,7 @@ public static class QBDAllItems_Retrieve
               Price = selectNode["SalesOrPurchase"].SelectSingleNode("Price").InnerXml;
           }
           ACTIVE = selectNode["IsActive"].InnerXml;
-          QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemNonInventory", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
+          AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemNonInventory", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
         }
       }
     }
@@ -302,7 +301,7 @@ public static class QBDAllItems_Retrieve
         {
           ACTIVE = selectNode["IsActive"].InnerXml;
           // Group items are always stored with a price of "0"; no price is read from the reply.
-          QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemGroup", selectNode["EditSequence"].InnerXml.Trim(), "0", ACTIVE);
+          AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemGroup", selectNode["EditSequence"].InnerXml.Trim(), "0", ACTIVE);
         }
       }
     }
@@ -323,7 +322,7 @@ public static class QBDAllItems_Retrieve
               Price = selectNode["SalesOrPurchase"].SelectSingleNode("Price").InnerXml;
           }
           ACTIVE = selectNode["IsActive"].InnerXml;
-          QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemService", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
+          AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemService", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
         }
       }
     }
@@ -343,7 +342,7 @@ public static class QBDAllItems_Retrieve
           if (selectNode["DiscountRatePercent"] != null)
             Price = selectNode["DiscountRatePercent"].InnerXml;
           ACTIVE = selectNode["IsActive"].InnerXml;
-          QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemDiscount", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
+          AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "ItemDiscount", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
         }
       }
     }
@@ -363,7 +362,7 @@ public static class QBDAllItems_Retrieve
         if (selectNode["TaxRate"] != null)
           Price = selectNode["TaxRate"].InnerXml;
         ACTIVE = selectNode["IsActive"].InnerXml;
-        QBDAllItems_Retrieve.AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "SalesTaxItem", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
+        AddRow(selectNode["Name"].InnerXml, selectNode["ListID"].InnerXml.Trim(), "SalesTaxItem", selectNode["EditSequence"].InnerXml.Trim(), Price, ACTIVE);
       }
     }
     catch
@@ -381,7 +380,7 @@ public static class QBDAllItems_Retrieve
     string Price = "0";
     string ACTIVE = "";
     XmlSerializer xmlSerializer = new XmlSerializer(typeof (QBDCls.XML.QBXML));
-    using (TextReader textReader = (TextReader) new StringReader(XMLResponse))
+    using (TextReader textReader = new StringReader(XMLResponse))
     {
       QBDCls.XML.QBXML qbxml = (QBDCls.XML.QBXML) xmlSerializer.Deserialize(textReader);
       if (qbxml.QBXMLMsgsRs == null)
@@ -389,27 +388,27 @@ public static class QBDAllItems_Retrieve
       QBDCls.XML.QBXMLQBXMLMsgsRs qbxmlMsgsRs = qbxml.QBXMLMsgsRs;
       if (qbxmlMsgsRs.ItemNonInventoryQueryRs == null)
         return;
-      QBDCls.XML.QBXMLQBXMLMsgsRsItemNonInventoryQueryRs inventoryQueryRs = qbxmlMsgsRs.ItemNonInventoryQueryRs;
-      if (inventoryQueryRs.ItemNonInventoryRet == null || ((IEnumerable<QBDCls.XML.QBXMLQBXMLMsgsRsItemNonInventoryQueryRsItemNonInventoryRet>) inventoryQueryRs.ItemNonInventoryRet).Count<QBDCls.XML.QBXMLQBXMLMsgsRsItemNonInventoryQueryRsItemNonInventoryRet>() <= 0)
+      QBDCls.XML.QBXMLQBXMLMsgsRsItemNonInventoryQueryRs nonInventoryQueryRs = qbxmlMsgsRs.ItemNonInventoryQueryRs;
+      if (nonInventoryQueryRs.ItemNonInventoryRet == null || nonInventoryQueryRs.ItemNonInventoryRet.Count() <= 0)
         return;
-      foreach (QBDCls.XML.QBXMLQBXMLMsgsRsItemNonInventoryQueryRsItemNonInventoryRet inventoryQueryRsItemNonInventoryRet in inventoryQueryRs.ItemNonInventoryRet)
+      foreach (QBDCls.XML.QBXMLQBXMLMsgsRsItemNonInventoryQueryRsItemNonInventoryRet nonInventoryRet in nonInventoryQueryRs.ItemNonInventoryRet)
       {
         Price = "0";
-        if (inventoryQueryRsItemNonInventoryRet.SalesOrPurchase != null)
+        if (nonInventoryRet.SalesOrPurchase != null)
         {
           // Here the price and active flag are typed values converted to strings, so their text
           // form may differ from the raw InnerXml strings stored by the XmlDocument path.
-          Price = inventoryQueryRsItemNonInventoryRet.SalesOrPurchase.Price.ToString();
-          ACTIVE = inventoryQueryRsItemNonInventoryRet.IsActive.ToString();
+          Price = nonInventoryRet.SalesOrPurchase.Price.ToString();
+          ACTIVE = nonInventoryRet.IsActive.ToString();
         }
-        QBDAllItems_Retrieve.AddRow(inventoryQueryRsItemNonInventoryRet.Name, inventoryQueryRsItemNonInventoryRet.ListID.Trim(), "ItemNonInventory", inventoryQueryRsItemNonInventoryRet.EditSequence.Trim(), Price, ACTIVE);
+        AddRow(nonInventoryRet.Name, nonInventoryRet.ListID.Trim(), "ItemNonInventory", nonInventoryRet.EditSequence.Trim(), Price, ACTIVE);
       }
     }
   }
 
-  public static NameValueCollection GetDicResult() => QBDAllItems_Retrieve.dicResult;
+  public static NameValueCollection GetDicResult() => dicResult;
 
-  public static int GetCountAdd() => QBDAllItems_Retrieve._countAdd;
+  public static int GetCountAdd() => _countAdd;
 
   /// <summary>
   /// Column positions are fixed: 0 name, 1 id, 2 type, 3 edit sequence, 4 price, 5 active. dtItem
@@ -423,15 +422,15 @@ public static class QBDAllItems_Retrieve
     string Price,
     string ACTIVE)
   {
-    ++QBDAllItems_Retrieve._countAdd;
+    ++_countAdd;
     DataRow row = HelpClass.dtItem.NewRow();
     // Only the name is trimmed here; callers trim the id and edit sequence before passing them in.
-    row[0] = (object) Name.Trim();
-    row[1] = (object) ID;
-    row[2] = (object) Type;
-    row[3] = (object) EditSequence;
-    row[4] = (object) Price;
-    row[5] = (object) ACTIVE;
+    row[0] = Name.Trim();
+    row[1] = ID;
+    row[2] = Type;
+    row[3] = EditSequence;
+    row[4] = Price;
+    row[5] = ACTIVE;
     HelpClass.dtItem.Rows.Add(row);
   }
 }
