@@ -26,7 +26,7 @@ namespace QBDCls
         public static string QBResponse = "";
         private static string Message = "";
         /// <summary>
-        /// Progress notes from ExtractQBResponse_Full1 are written here. Only Retrieve_Customers
+        /// Progress notes from ExtractQBResponse_Full are written here. Only Retrieve_Customers
         /// replaces it with a new instance and hands it back, so notes from the other entry points
         /// build up on whichever instance is current.
         /// </summary>
@@ -83,7 +83,7 @@ namespace QBDCls
                     // Replaces dicResult with the collection the extractor returns. The extractor
                     // also works on the shared field, so both end up pointing to the same
                     // instance.
-                    dicResult = ExtractQBResponse_Full1(QBResponse, "CustomerQueryRs");
+                    dicResult = ExtractQBResponse_Full(QBResponse, "CustomerQueryRs");
                 }
                 else
                     dicResult.Add("Status", Message);
@@ -106,7 +106,7 @@ namespace QBDCls
         public static QbMethodResult Retrieve_Customers(NameValueCollection nvcDateRange)
         {
             dicResult = new NameValueCollection();
-            // The new instance has to exist before extraction, because ExtractQBResponse_Full1
+            // The new instance has to exist before extraction, because ExtractQBResponse_Full
             // adds its notes to this field.
             _qbMethodResult = new QbMethodResult();
             try
@@ -118,7 +118,7 @@ namespace QBDCls
                 if (!Message.Contains("Error:"))
                 {
                     _qbMethodResult.AddProcessInfo(string.Format("Customers Retrieved. Response Length: {0}", QBResponse.Length));
-                    dicResult = ExtractQBResponse_Full1(QBResponse, "CustomerQueryRs");
+                    dicResult = ExtractQBResponse_Full(QBResponse, "CustomerQueryRs");
                 }
                 else
                     dicResult.Add("Status", Message);
@@ -149,7 +149,7 @@ namespace QBDCls
                 dicResult.Clear();
                 if (!Message.Contains("Error:"))
                 {
-                    dicResult = ExtractQBResponse_Full1(QBResponse, "CustomerQueryRs");
+                    dicResult = ExtractQBResponse_Full(QBResponse, "CustomerQueryRs");
                 }
                 else
                     dicResult.Add("Status", Message);
@@ -202,7 +202,7 @@ namespace QBDCls
         /// </summary>
         /// <param name="QBResponse"></param>
         /// <param name="Path"></param>
-        private static NameValueCollection ExtractQBResponse_Full1(string QBResponse, String Path)
+        private static NameValueCollection ExtractQBResponse_Full(string QBResponse, String Path)
         {
             // Clears and re-initialises the shared customer table first, so each retrieval
             // replaces the earlier rows instead of adding to them.
