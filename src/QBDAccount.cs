@@ -78,7 +78,7 @@ namespace QBDCls
 
 
         }
-        private static string GenerateXmlRequest_GetAccounts(NameValueCollection retInvoice)
+        private static string GenerateXmlRequest_GetAccounts(NameValueCollection retAccount)
         {
             StringBuilder saveXml = new StringBuilder();
             saveXml.Append("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
@@ -89,10 +89,10 @@ namespace QBDCls
             saveXml.Append("<AccountQueryRq requestID = \"0\">");
             // Without either date the query has no filter and returns every account; each date is
             // written when present.
-            if (retInvoice["FromModifiedDate"] != null || retInvoice["ToModifiedDate"] != null)
+            if (retAccount["FromModifiedDate"] != null || retAccount["ToModifiedDate"] != null)
             {
-                if (retInvoice["FromModifiedDate"] != null) saveXml.Append("<FromModifiedDate>" + XmlText(retInvoice["FromModifiedDate"]) + "</FromModifiedDate>");
-                if (retInvoice["ToModifiedDate"] != null) saveXml.Append("<ToModifiedDate>" + XmlText(retInvoice["ToModifiedDate"]) + "</ToModifiedDate>");
+                if (retAccount["FromModifiedDate"] != null) saveXml.Append("<FromModifiedDate>" + XmlText(retAccount["FromModifiedDate"]) + "</FromModifiedDate>");
+                if (retAccount["ToModifiedDate"] != null) saveXml.Append("<ToModifiedDate>" + XmlText(retAccount["ToModifiedDate"]) + "</ToModifiedDate>");
             }
             saveXml.Append("</AccountQueryRq>");
             saveXml.Append("</QBXMLMsgsRq>");
@@ -206,12 +206,11 @@ namespace QBDCls
 
         }
         /// <summary>
-        /// ParentName is compared with the parent ListID, not a name. Add and Mod results come from
-        /// the first node; a query result is the first account whose name matches exactly without
-        /// case, a child account under the parent before any account by name alone; a null Name
-        /// takes the first account returned.
+        /// Add and Mod results come from the first node; a query result is the first account whose
+        /// name matches exactly without case, a child account under the parent before any account
+        /// by name alone; a null Name takes the first account returned.
         /// </summary>
-        private static NameValueCollection ExtractQBResponse(string QBResponse, string Name, string Path,string ParentName)
+        private static NameValueCollection ExtractQBResponse(string QBResponse, string Name, string Path,string ParentListId)
         {
             XmlDocument oXML = new XmlDocument();
             oXML.LoadXml(QBResponse);
@@ -223,9 +222,9 @@ namespace QBDCls
                     XmlNode node = nodes[i];
                     if (node["ParentRef"] != null)
                     {
-                        // An empty ParentName never equals a real ListID, so lookups without a
+                        // An empty ParentListId never equals a real ListID, so lookups without a
                         // parent skip this block and fall through to the name-only match below.
-                        if (ParentName == node["ParentRef"]["ListID"].InnerXml)
+                        if (ParentListId == node["ParentRef"]["ListID"].InnerXml)
                         {
                             // Entity forms of apostrophe and ampersand are turned back into
                             // characters on both sides, so "O&amp;Neil" and "O&Neil" compare
@@ -277,7 +276,7 @@ namespace QBDCls
                             dicResult.Add("ListID1", node["ListID"].InnerXml);
                             dicResult.Add("EditSequence", node["EditSequence"].InnerXml);
                             dicResult.Add("AccountType", node["AccountType"].InnerXml);
-                            if (string.IsNullOrEmpty(ParentName)) break;
+                            if (string.IsNullOrEmpty(ParentListId)) break;
                         }
                     }
                 }

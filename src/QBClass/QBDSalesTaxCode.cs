@@ -71,7 +71,7 @@ namespace QBDCls.QBClass
             return dicResult;
         }
 
-        private static string GenerateXmlRequest_GetSalesTaxCode(NameValueCollection retInvoice)
+        private static string GenerateXmlRequest_GetSalesTaxCode(NameValueCollection retSalesTaxCode)
         {
             StringBuilder sbXmlRequest = new StringBuilder();
             sbXmlRequest.Append("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
@@ -82,11 +82,11 @@ namespace QBDCls.QBClass
             // per message.
             sbXmlRequest.Append("<SalesTaxCodeQueryRq requestID = \"0\">");
 
-            if (retInvoice["FromModifiedDate"] != null || retInvoice["ToModifiedDate"] != null)
+            if (retSalesTaxCode["FromModifiedDate"] != null || retSalesTaxCode["ToModifiedDate"] != null)
             {
                 // Each bound is written only when present.
-                if (retInvoice["FromModifiedDate"] != null) sbXmlRequest.Append("<FromModifiedDate>" + SecurityElement.Escape(retInvoice["FromModifiedDate"]) + "</FromModifiedDate>");
-                if (retInvoice["ToModifiedDate"] != null) sbXmlRequest.Append("<ToModifiedDate>" + SecurityElement.Escape(retInvoice["ToModifiedDate"]) + "</ToModifiedDate>");
+                if (retSalesTaxCode["FromModifiedDate"] != null) sbXmlRequest.Append("<FromModifiedDate>" + SecurityElement.Escape(retSalesTaxCode["FromModifiedDate"]) + "</FromModifiedDate>");
+                if (retSalesTaxCode["ToModifiedDate"] != null) sbXmlRequest.Append("<ToModifiedDate>" + SecurityElement.Escape(retSalesTaxCode["ToModifiedDate"]) + "</ToModifiedDate>");
             }
 
             sbXmlRequest.Append("</SalesTaxCodeQueryRq>");
