@@ -621,7 +621,7 @@ namespace QBDCls
         /// <summary>
         /// Called by Add_QBCreditMemo, Query_CreditMemo, Mod_CreditMemo Functions: Extract Response and stores the values in a dictionary
         /// </summary>
-        private static NameValueCollection ExtractQBResponse(string QBResponse, string Path, string SalesReceipt)
+        private static NameValueCollection ExtractQBResponse(string QBResponse, string Path, string InvoiceNumber)
         {
 
 
@@ -642,7 +642,7 @@ namespace QBDCls
                     if (myNodes != null && myNodes.Count > 0)
                     {
                         //If there is a match with the Credit Memo we add the data into the dictionary
-                        if (SalesReceipt != "")
+                        if (InvoiceNumber != "")
                         {
                             for (int i = 0; i < myNodes.Count; i++)
                             {
@@ -653,7 +653,7 @@ namespace QBDCls
                                     // RefNumber is compared case-insensitively and is checked
                                     // before Memo. The first memo that matches either one ends the
                                     // search.
-                                    if (node["RefNumber"] != null && node["RefNumber"].InnerXml.ToLower() == SalesReceipt.ToLower())
+                                    if (node["RefNumber"] != null && node["RefNumber"].InnerXml.ToLower() == InvoiceNumber.ToLower())
                                     {
                                         dicResult.Add("Status", (Success_Find));
                                         dicResult.Add("RefNumber", node["RefNumber"].InnerXml);
@@ -668,7 +668,7 @@ namespace QBDCls
                                     }
                                     //Making some exceptions for finding the creditMemo in QuickBooks
                                     //When the user hasnt set a Referece #, the memo will be in the place of the Reference # Field in the QB Invoice
-                                    if (node["Memo"] != null && node["Memo"].InnerXml.ToLower() == SalesReceipt.ToLower())
+                                    if (node["Memo"] != null && node["Memo"].InnerXml.ToLower() == InvoiceNumber.ToLower())
                                     {
                                         dicResult.Add("Status", ("Find CreditMemo"));
                                         dicResult.Add("RefNumber", node["RefNumber"] == null ? "" : node["RefNumber"].InnerXml);

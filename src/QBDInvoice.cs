@@ -806,7 +806,7 @@ namespace QBDCls
         /// <summary>
         /// Extract the Invoice response XML
         /// </summary>
-        private static NameValueCollection ExtractQBResponse(string QBResponse, string Path, string SalesReceipt)
+        private static NameValueCollection ExtractQBResponse(string QBResponse, string Path, string SalesInvoice)
         {
             try
             {
@@ -829,18 +829,18 @@ namespace QBDCls
                     _extractStep = "Result List Count > 0";
 
                     // Load data of invoice with given referenceNumber
-                    if (!string.IsNullOrWhiteSpace(SalesReceipt))
+                    if (!string.IsNullOrWhiteSpace(SalesInvoice))
                     {
                         _extractStep = "Extracting SalesReceipt Info";
                         bool found = false;
-                        //Find the query Sales receipt and return with reuired info in the invoicedata dictionary.
+                        //Find the queried invoice and return with reuired info in the invoicedata dictionary.
                         for (int i = 0; i < oNodeList_Tick.Count; i++)
                         {
                             XmlNode oNode = oNodeList_Tick[i];
                             _extractStep = "Pulled SalesReceipt Node";
 
                             // Load data of invoice with given TxnID
-                            if (oNode["TxnID"]?.InnerXml?.ToLower() == SalesReceipt.ToLower())
+                            if (oNode["TxnID"]?.InnerXml?.ToLower() == SalesInvoice.ToLower())
                             {
                                 dicResult.Add("Status", Success_Find);
                                 dicResult.Add("RefNumber", NodeInnerXml(oNode, "RefNumber"));
@@ -879,7 +879,7 @@ namespace QBDCls
                                 found = true;
                                 break;
                             }
-                            else if (oNode["Memo"]?.InnerXml?.ToLower() == SalesReceipt.ToLower())
+                            else if (oNode["Memo"]?.InnerXml?.ToLower() == SalesInvoice.ToLower())
                             {
                                 dicResult.Add("Status", Success_Find);
                                 dicResult.Add("RefNumber", NodeInnerXml(oNode, "RefNumber"));
@@ -992,7 +992,7 @@ namespace QBDCls
                     }
 
                 }
-                else //return with error message if salesReceipt not find in the quickbooks
+                else //return with error message if no invoice is found in quickbooks
                 {
                     dicResult.Add("Status", Query_NoMatch);
                 }

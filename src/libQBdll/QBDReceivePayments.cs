@@ -413,7 +413,7 @@ namespace libQBdll
         /// </summary>
         /// <param name="QBResponse">XML QB Response.</param>
         /// <returns>TxnID and EditSequence in the Response in a NameValueCollection.</returns>
-        private static NameValueCollection ExtractQBResponse(string QBResponse, string Path, string ReceiptPayments)
+        private static NameValueCollection ExtractQBResponse(string QBResponse, string Path, string InvoiceNumber)
         {
             XmlDocument doc = new XmlDocument();
             try
@@ -426,7 +426,7 @@ namespace libQBdll
                 if (xmlNodeList.Count > 0)
                 {
                     // If no record matches the filter, the no-match status is added.
-                    if (ReceiptPayments != "")
+                    if (InvoiceNumber != "")
                     {
                         for (int i = 0; i < xmlNodeList.Count; i++)
                         {
@@ -434,7 +434,7 @@ namespace libQBdll
 
                             // A RefNumber match is checked before Memo within each record, but the
                             // first record matching either one wins.
-                            if (node["RefNumber"]?.InnerText?.ToLower() == ReceiptPayments.ToLower()) //using null conditional operator here.
+                            if (node["RefNumber"]?.InnerText?.ToLower() == InvoiceNumber.ToLower()) //using null conditional operator here.
                             {
                                 dicResult.Add("Status", Success_Get);
                                 dicResult.Add("RefNumber", node["RefNumber"] == null ? "" : node["RefNumber"].InnerXml);
@@ -446,7 +446,7 @@ namespace libQBdll
 
                                 break;
                             }
-                            else if (node["Memo"]?.InnerText?.ToLower() == ReceiptPayments.ToLower()) //using null conditional operator here.
+                            else if (node["Memo"]?.InnerText?.ToLower() == InvoiceNumber.ToLower()) //using null conditional operator here.
                             {
                                 dicResult.Add("Status", "Get ReceiptPayments");
                                 dicResult.Add("RefNumber", node["RefNumber"] == null ? "" : node["RefNumber"].InnerXml);
