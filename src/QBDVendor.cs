@@ -445,15 +445,15 @@ namespace QBDCls
 
         #region AddVendor In QB
 
-        public static NameValueCollection AddVendor(NameValueCollection CustomerData)
+        public static NameValueCollection AddVendor(NameValueCollection VendorData)
         {
             ClearVariables();
             try
             {
-                QBRequest = GenrateXmlRequest_AddVendor(CustomerData);
+                QBRequest = GenrateXmlRequest_AddVendor(VendorData);
                 // CompanyName is used only as the label passed to the connection call. "Unknown
                 // PkId" is used when it is missing.
-                string CompanyName = (CustomerData["CompanyName"] != null ? CustomerData["CompanyName"].ToString() : "Unknown PkId");
+                string CompanyName = (VendorData["CompanyName"] != null ? VendorData["CompanyName"].ToString() : "Unknown PkId");
 
                 // Send Request To QuickBooks
                 QBResponse = QBDConnection.Process_QBRequest(QBRequest, "Vendor", CompanyName);
@@ -482,7 +482,7 @@ namespace QBDCls
             return dicResult;
         }
 
-        private static string GenrateXmlRequest_AddVendor(NameValueCollection CustomerData)
+        private static string GenrateXmlRequest_AddVendor(NameValueCollection VendorData)
         {
             System.Text.StringBuilder Qstrxml = new System.Text.StringBuilder();
             Qstrxml.Append("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
@@ -494,89 +494,89 @@ namespace QBDCls
             // sequence.
             Qstrxml.Append("<VendorAddRq>");
             Qstrxml.Append("<VendorAdd>");
-            if (CustomerData["Name"] != null)
-                Qstrxml.Append("<Name>" + XmlText(CustomerData["Name"].ToString()) + "</Name>");
-            if (CustomerData["IsActive"] != null)
-                Qstrxml.Append("<IsActive>" + XmlText(CustomerData["IsActive"].ToString()) + "</IsActive>");
-            if (CustomerData["ParentRef"] != null)
+            if (VendorData["Name"] != null)
+                Qstrxml.Append("<Name>" + XmlText(VendorData["Name"].ToString()) + "</Name>");
+            if (VendorData["IsActive"] != null)
+                Qstrxml.Append("<IsActive>" + XmlText(VendorData["IsActive"].ToString()) + "</IsActive>");
+            if (VendorData["ParentRef"] != null)
             {
                 Qstrxml.Append("<ParentRef>");
-                Qstrxml.Append("<ListID>" + XmlText(CustomerData["ParentRef"].ToString()) + "</ListID>");
+                Qstrxml.Append("<ListID>" + XmlText(VendorData["ParentRef"].ToString()) + "</ListID>");
                 Qstrxml.Append("</ParentRef>");
             }
-            if (CustomerData["CompanyName"] != null)
-                Qstrxml.Append("<CompanyName>" + XmlText(CustomerData["CompanyName"].ToString()) + "</CompanyName>");
-            if (CustomerData["Salutation"] != null)
-                Qstrxml.Append("<Salutation>" + XmlText(CustomerData["Salutation"].ToString()) + "</Salutation>");
-            if (CustomerData["FirstName"] != null)
-                Qstrxml.Append("<FirstName>" + XmlText(CustomerData["FirstName"].ToString()) + "</FirstName>");
-            if (CustomerData["LastName"] != null)
-                Qstrxml.Append("<LastName>" + XmlText(CustomerData["LastName"].ToString()) + "</LastName>");
-            if (CustomerData["JobTitle"] != null)
-                Qstrxml.Append("<JobTitle>" + XmlText(CustomerData["JobTitle"].ToString()) + "</JobTitle>");
+            if (VendorData["CompanyName"] != null)
+                Qstrxml.Append("<CompanyName>" + XmlText(VendorData["CompanyName"].ToString()) + "</CompanyName>");
+            if (VendorData["Salutation"] != null)
+                Qstrxml.Append("<Salutation>" + XmlText(VendorData["Salutation"].ToString()) + "</Salutation>");
+            if (VendorData["FirstName"] != null)
+                Qstrxml.Append("<FirstName>" + XmlText(VendorData["FirstName"].ToString()) + "</FirstName>");
+            if (VendorData["LastName"] != null)
+                Qstrxml.Append("<LastName>" + XmlText(VendorData["LastName"].ToString()) + "</LastName>");
+            if (VendorData["JobTitle"] != null)
+                Qstrxml.Append("<JobTitle>" + XmlText(VendorData["JobTitle"].ToString()) + "</JobTitle>");
 
             // The BillAddress key only acts as a switch, and its value is never written. The
             // address itself comes from the BAddr1 to BNote keys and is sent as VendorAddress.
             // Without BillAddress, those keys are ignored.
-            if (CustomerData["BillAddress"] != null)
+            if (VendorData["BillAddress"] != null)
             {
                 Qstrxml.Append("<VendorAddress>");
-                if (CustomerData["BAddr1"] != null)
-                    Qstrxml.Append("<Addr1>" + XmlText(CustomerData["BAddr1"].ToString()) + "</Addr1>");
-                if (CustomerData["BAddr2"] != null)
-                    Qstrxml.Append("<Addr2>" + XmlText(CustomerData["BAddr2"].ToString()) + "</Addr2>");
-                if (CustomerData["BCity"] != null)
-                    Qstrxml.Append("<City>" + XmlText(CustomerData["BCity"].ToString()) + "</City>");
-                if (CustomerData["BState"] != null)
-                    Qstrxml.Append("<State>" + XmlText(CustomerData["BState"].ToString()) + "</State>");
-                if (CustomerData["BPostalCode"] != null)
-                    Qstrxml.Append("<PostalCode>" + XmlText(CustomerData["BPostalCode"].ToString()) + "</PostalCode>");
-                if (CustomerData["BCountry"] != null)
-                    Qstrxml.Append("<Country>" + XmlText(CustomerData["BCountry"].ToString()) + "</Country>");
-                if (CustomerData["BNote"] != null)
-                    Qstrxml.Append("<Note>" + XmlText(CustomerData["BNote"].ToString()) + "</Note>");
+                if (VendorData["BAddr1"] != null)
+                    Qstrxml.Append("<Addr1>" + XmlText(VendorData["BAddr1"].ToString()) + "</Addr1>");
+                if (VendorData["BAddr2"] != null)
+                    Qstrxml.Append("<Addr2>" + XmlText(VendorData["BAddr2"].ToString()) + "</Addr2>");
+                if (VendorData["BCity"] != null)
+                    Qstrxml.Append("<City>" + XmlText(VendorData["BCity"].ToString()) + "</City>");
+                if (VendorData["BState"] != null)
+                    Qstrxml.Append("<State>" + XmlText(VendorData["BState"].ToString()) + "</State>");
+                if (VendorData["BPostalCode"] != null)
+                    Qstrxml.Append("<PostalCode>" + XmlText(VendorData["BPostalCode"].ToString()) + "</PostalCode>");
+                if (VendorData["BCountry"] != null)
+                    Qstrxml.Append("<Country>" + XmlText(VendorData["BCountry"].ToString()) + "</Country>");
+                if (VendorData["BNote"] != null)
+                    Qstrxml.Append("<Note>" + XmlText(VendorData["BNote"].ToString()) + "</Note>");
                 Qstrxml.Append("</VendorAddress>");
             }
             // ShipAddress likewise only switches on the SAddr1 to SCountry keys. A Note element is
             // written only for the bill address.
-            if (CustomerData["ShipAddress"] != null)
+            if (VendorData["ShipAddress"] != null)
             {
                 Qstrxml.Append("<ShipAddress>");
-                if (CustomerData["SAddr1"] != null)
-                    Qstrxml.Append("<Addr1>" + XmlText(CustomerData["SAddr1"].ToString()) + "</Addr1>");
-                if (CustomerData["SAddr2"] != null)
-                    Qstrxml.Append("<Addr2>" + XmlText(CustomerData["SAddr2"].ToString()) + "</Addr2>");
-                if (CustomerData["SCity"] != null)
-                    Qstrxml.Append("<City>" + XmlText(CustomerData["SCity"].ToString()) + "</City>");
-                if (CustomerData["SState"] != null)
-                    Qstrxml.Append("<State>" + XmlText(CustomerData["SState"].ToString()) + "</State>");
-                if (CustomerData["SPostalCode"] != null)
-                    Qstrxml.Append("<PostalCode>" + XmlText(CustomerData["SPostalCode"].ToString()) + "</PostalCode>");
-                if (CustomerData["SCountry"] != null)
-                    Qstrxml.Append("<Country>" + XmlText(CustomerData["SCountry"].ToString()) + "</Country>");
+                if (VendorData["SAddr1"] != null)
+                    Qstrxml.Append("<Addr1>" + XmlText(VendorData["SAddr1"].ToString()) + "</Addr1>");
+                if (VendorData["SAddr2"] != null)
+                    Qstrxml.Append("<Addr2>" + XmlText(VendorData["SAddr2"].ToString()) + "</Addr2>");
+                if (VendorData["SCity"] != null)
+                    Qstrxml.Append("<City>" + XmlText(VendorData["SCity"].ToString()) + "</City>");
+                if (VendorData["SState"] != null)
+                    Qstrxml.Append("<State>" + XmlText(VendorData["SState"].ToString()) + "</State>");
+                if (VendorData["SPostalCode"] != null)
+                    Qstrxml.Append("<PostalCode>" + XmlText(VendorData["SPostalCode"].ToString()) + "</PostalCode>");
+                if (VendorData["SCountry"] != null)
+                    Qstrxml.Append("<Country>" + XmlText(VendorData["SCountry"].ToString()) + "</Country>");
                 Qstrxml.Append("</ShipAddress>");
             }
-            if (CustomerData["Phone"] != null)
-                Qstrxml.Append("<Phone>" + XmlText(CustomerData["Phone"].ToString()) + "</Phone>");
-            if (CustomerData["AltPhone"] != null)
-                Qstrxml.Append("<AltPhone>" + XmlText(CustomerData["AltPhone"].ToString()) + "</AltPhone>");
-            if (CustomerData["Fax"] != null)
-                Qstrxml.Append("<Fax>" + XmlText(CustomerData["Fax"].ToString()) + "</Fax>");
-            if (CustomerData["Email"] != null)
-                Qstrxml.Append("<Email>" + XmlText(CustomerData["Email"].ToString()) + "</Email>");
-            if (CustomerData["Cc"] != null)
-                Qstrxml.Append("<Cc>" + XmlText(CustomerData["Cc"].ToString()) + "</Cc>");
-            if (CustomerData["Website"] != null)
+            if (VendorData["Phone"] != null)
+                Qstrxml.Append("<Phone>" + XmlText(VendorData["Phone"].ToString()) + "</Phone>");
+            if (VendorData["AltPhone"] != null)
+                Qstrxml.Append("<AltPhone>" + XmlText(VendorData["AltPhone"].ToString()) + "</AltPhone>");
+            if (VendorData["Fax"] != null)
+                Qstrxml.Append("<Fax>" + XmlText(VendorData["Fax"].ToString()) + "</Fax>");
+            if (VendorData["Email"] != null)
+                Qstrxml.Append("<Email>" + XmlText(VendorData["Email"].ToString()) + "</Email>");
+            if (VendorData["Cc"] != null)
+                Qstrxml.Append("<Cc>" + XmlText(VendorData["Cc"].ToString()) + "</Cc>");
+            if (VendorData["Website"] != null)
             {
                 // The website is sent as an additional contact with the fixed contact name
                 // "Website".
                 Qstrxml.Append("<AdditionalContactRef>");
                 Qstrxml.Append("<ContactName>Website</ContactName>");
-                Qstrxml.Append("<ContactValue>" + XmlText(CustomerData["Website"].ToString()) + "</ContactValue>");
+                Qstrxml.Append("<ContactValue>" + XmlText(VendorData["Website"].ToString()) + "</ContactValue>");
                 Qstrxml.Append("</AdditionalContactRef>");
             }
-            if (CustomerData["Notes"] != null)
-                Qstrxml.Append("<Notes>" + XmlText(CustomerData["Notes"].ToString()) + "</Notes>");
+            if (VendorData["Notes"] != null)
+                Qstrxml.Append("<Notes>" + XmlText(VendorData["Notes"].ToString()) + "</Notes>");
             Qstrxml.Append("</VendorAdd>");
             Qstrxml.Append("</VendorAddRq>");
             Qstrxml.Append("</QBXMLMsgsRq>");
