@@ -119,7 +119,7 @@ namespace QBDCls.QBClass {
         /// ItemsInfo. A null key leaves its element out; an empty string still writes an empty
         /// element.
         /// </summary>
-        public static string GenrateXmlRequest_AddBill(NameValueCollection InvoiceData) {
+        public static string GenrateXmlRequest_AddBill(NameValueCollection BillData) {
             StringBuilder QBXML_Request = new StringBuilder();
             string CheckPoint = string.Empty;
             try {
@@ -135,39 +135,39 @@ namespace QBDCls.QBClass {
                 // VendorListId is used when it is not blank. Otherwise VendorRefID is used as the
                 // full name; that throws if VendorRefID is null, and the checkpoint names this
                 // step.
-                if (InvoiceData["VendorRefID"] != null || InvoiceData["VendorListId"] != null) {
+                if (BillData["VendorRefID"] != null || BillData["VendorListId"] != null) {
                     QBXML_Request.Append("<VendorRef>");
-                    if (!string.IsNullOrWhiteSpace(InvoiceData["VendorListId"])) {
-                        QBXML_Request.Append("<ListID>" + XmlEscape(InvoiceData["VendorListId"].ToString()) + "</ListID>");
+                    if (!string.IsNullOrWhiteSpace(BillData["VendorListId"])) {
+                        QBXML_Request.Append("<ListID>" + XmlEscape(BillData["VendorListId"].ToString()) + "</ListID>");
                     }
                     else {
-                        QBXML_Request.Append("<FullName>" + XmlEscape(InvoiceData["VendorRefID"].ToString()) + "</FullName>");
+                        QBXML_Request.Append("<FullName>" + XmlEscape(BillData["VendorRefID"].ToString()) + "</FullName>");
                     }
                     QBXML_Request.Append("</VendorRef>");
                 }
                 // Element order follows the qbXML schema for BillAdd, and the package rejects
                 // elements that are out of order, so new fields must go in schema position.
                 CheckPoint = "TxnDate";
-                if (InvoiceData["TxnDate"] != null) {
-                    QBXML_Request.Append("<TxnDate>" + XmlEscape(InvoiceData["TxnDate"].ToString()) + "</TxnDate>");
+                if (BillData["TxnDate"] != null) {
+                    QBXML_Request.Append("<TxnDate>" + XmlEscape(BillData["TxnDate"].ToString()) + "</TxnDate>");
                 }
-                if (InvoiceData["DueDate"] != null) {
-                    QBXML_Request.Append("<DueDate>" + XmlEscape(InvoiceData["DueDate"].ToString()) + "</DueDate>");
+                if (BillData["DueDate"] != null) {
+                    QBXML_Request.Append("<DueDate>" + XmlEscape(BillData["DueDate"].ToString()) + "</DueDate>");
                 }
                 CheckPoint = "RefNumber";
-                if (InvoiceData["RefNumber"] != null) {
-                    QBXML_Request.Append("<RefNumber>" + XmlEscape(InvoiceData["RefNumber"].ToString()) + "</RefNumber>");
+                if (BillData["RefNumber"] != null) {
+                    QBXML_Request.Append("<RefNumber>" + XmlEscape(BillData["RefNumber"].ToString()) + "</RefNumber>");
                 }
                 CheckPoint = "Memo";
-                if (InvoiceData["Memo"] != null) {
-                    QBXML_Request.Append("<Memo>" + XmlEscape(InvoiceData["Memo"].ToString()) + "</Memo>");
+                if (BillData["Memo"] != null) {
+                    QBXML_Request.Append("<Memo>" + XmlEscape(BillData["Memo"].ToString()) + "</Memo>");
                 }
                 // ItemsInfo holds lines split by '^', each line being ListID=Desc=Quantity[=Cost].
                 // For example "80000001=Bolts=10=2.50^80000002=Nuts=5" gives two lines, and only
                 // the first has a Cost.
                 CheckPoint = "ItemsInfo";
-                if (InvoiceData["ItemsInfo"] != null) {
-                    var strArray = InvoiceData["ItemsInfo"].ToString().Split('^');
+                if (BillData["ItemsInfo"] != null) {
+                    var strArray = BillData["ItemsInfo"].ToString().Split('^');
                     foreach (var item in strArray) {
                         // A segment with fewer than three '=' parts throws an index error, which
                         // is reported with the ItemsInfo checkpoint. A trailing '^' produces an
@@ -206,16 +206,16 @@ namespace QBDCls.QBClass {
             return QBXML_Request.ToString();
         }
 
-        public static string GenerateXmlRequest_ModBill(NameValueCollection InvoiceData) {
+        public static string GenerateXmlRequest_ModBill(NameValueCollection BillData) {
             StringBuilder QBXML_Request = new StringBuilder();
             string CheckPoint = string.Empty;
             try {
                 // Null inputs become empty strings here, so the single blank check below covers
                 // both missing and blank values.
-                string TxnID = InvoiceData["TxnID"] != null ? InvoiceData["TxnID"] : string.Empty;
-                string EditSequence = InvoiceData["EditSequence"] != null ? InvoiceData["EditSequence"] : string.Empty;
-                string TxnLineID = InvoiceData["TxnLineID"] != null ? InvoiceData["TxnLineID"] : string.Empty;
-                string Cost = InvoiceData["TotalCost"] != null ? InvoiceData["TotalCost"] : string.Empty;
+                string TxnID = BillData["TxnID"] != null ? BillData["TxnID"] : string.Empty;
+                string EditSequence = BillData["EditSequence"] != null ? BillData["EditSequence"] : string.Empty;
+                string TxnLineID = BillData["TxnLineID"] != null ? BillData["TxnLineID"] : string.Empty;
+                string Cost = BillData["TotalCost"] != null ? BillData["TotalCost"] : string.Empty;
                 // All three identifiers are required. If any is blank, an empty string is returned
                 // instead of an exception.
                 if (string.IsNullOrWhiteSpace(TxnID) == false && string.IsNullOrWhiteSpace(EditSequence) == false && string.IsNullOrWhiteSpace(TxnLineID) == false) {
@@ -230,12 +230,12 @@ namespace QBDCls.QBClass {
                     // change; read it fresh with Query_QBBill before modifying.
                     QBXML_Request.Append("<EditSequence>" + XmlEscape(EditSequence) + "</EditSequence>");
                     CheckPoint = "RefNumber";
-                    if (InvoiceData["RefNumber"] != null) {
-                        QBXML_Request.Append("<RefNumber>" + XmlEscape(InvoiceData["RefNumber"].ToString()) + "</RefNumber>");
+                    if (BillData["RefNumber"] != null) {
+                        QBXML_Request.Append("<RefNumber>" + XmlEscape(BillData["RefNumber"].ToString()) + "</RefNumber>");
                     }
                     CheckPoint = "Memo";
-                    if (InvoiceData["Memo"] != null) {
-                        QBXML_Request.Append("<Memo>" + XmlEscape(InvoiceData["Memo"].ToString()) + "</Memo>");
+                    if (BillData["Memo"] != null) {
+                        QBXML_Request.Append("<Memo>" + XmlEscape(BillData["Memo"].ToString()) + "</Memo>");
                     }
                     // Only one line, identified by TxnLineID, is changed. TotalCost is the line's
                     // Amount, and a missing TotalCost sends it as an empty element.
@@ -255,11 +255,11 @@ namespace QBDCls.QBClass {
             return QBXML_Request.ToString();
         }
 
-        public static string GenerateXmlRequest_QueryBill(NameValueCollection InvoiceData) {
+        public static string GenerateXmlRequest_QueryBill(NameValueCollection BillData) {
             StringBuilder QBXML_Request = new StringBuilder();
             string CheckPoint = string.Empty;
             try {
-                string TxnID = InvoiceData["TxnID"] != null ? InvoiceData["TxnID"] : string.Empty;
+                string TxnID = BillData["TxnID"] != null ? BillData["TxnID"] : string.Empty;
                 // A blank TxnID returns an empty request string instead of a query for all bills.
                 if (string.IsNullOrWhiteSpace(TxnID) == false) {
                     QBXML_Request.Append("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");

@@ -91,7 +91,7 @@ namespace QBDCls.QBClass
         }
 
         //add
-        public static string GenrateXmlRequest_AddCredit(NameValueCollection InvoiceData)
+        public static string GenrateXmlRequest_AddCredit(NameValueCollection BillData)
         {
             StringBuilder sbXmlRequest = new StringBuilder();
             string Tagging = string.Empty;//error Tagging
@@ -105,40 +105,40 @@ namespace QBDCls.QBClass
                 sbXmlRequest.Append("<VendorCreditAdd>");
 
                 Tagging = "VendorRefID";
-                if (InvoiceData["VendorRefID"] != null || InvoiceData["VendorListId"] != null)
+                if (BillData["VendorRefID"] != null || BillData["VendorListId"] != null)
                 {
                     sbXmlRequest.Append("<VendorRef>");
                     // The ListID is sent when one is given and the name is missing or holds "&".
-                    if ((InvoiceData["VendorRefID"] == null || InvoiceData["VendorRefID"].ToString().Contains("&")) && !string.IsNullOrWhiteSpace(InvoiceData["VendorListId"]))
+                    if ((BillData["VendorRefID"] == null || BillData["VendorRefID"].ToString().Contains("&")) && !string.IsNullOrWhiteSpace(BillData["VendorListId"]))
                     {
-                        sbXmlRequest.Append("<ListID>" + SecurityElement.Escape(InvoiceData["VendorListId"].ToString()) + "</ListID>");
+                        sbXmlRequest.Append("<ListID>" + SecurityElement.Escape(BillData["VendorListId"].ToString()) + "</ListID>");
                     }
                     else
                     {
-                        sbXmlRequest.Append("<FullName>" + SecurityElement.Escape(InvoiceData["VendorRefID"].ToString()) + "</FullName>");
+                        sbXmlRequest.Append("<FullName>" + SecurityElement.Escape(BillData["VendorRefID"].ToString()) + "</FullName>");
                     }
                     sbXmlRequest.Append("</VendorRef>");
                 }
                 Tagging = "TxnDate";
-                if (InvoiceData["TxnDate"] != null)
+                if (BillData["TxnDate"] != null)
                 {
-                    sbXmlRequest.Append("<TxnDate>" + SecurityElement.Escape(InvoiceData["TxnDate"].ToString()) + "</TxnDate>");
+                    sbXmlRequest.Append("<TxnDate>" + SecurityElement.Escape(BillData["TxnDate"].ToString()) + "</TxnDate>");
                 }
 
                 Tagging = "RefNumber";
-                if (InvoiceData["RefNumber"] != null)
+                if (BillData["RefNumber"] != null)
                 {
-                    sbXmlRequest.Append("<RefNumber>" + SecurityElement.Escape(InvoiceData["RefNumber"].ToString()) + "</RefNumber>");
+                    sbXmlRequest.Append("<RefNumber>" + SecurityElement.Escape(BillData["RefNumber"].ToString()) + "</RefNumber>");
                 }
                 Tagging = "Memo";
-                if (InvoiceData["Memo"] != null)
+                if (BillData["Memo"] != null)
                 {
-                    sbXmlRequest.Append("<Memo>" + SecurityElement.Escape(InvoiceData["Memo"].ToString()) + "</Memo>");
+                    sbXmlRequest.Append("<Memo>" + SecurityElement.Escape(BillData["Memo"].ToString()) + "</Memo>");
                 }
                 Tagging = "ItemsInfo";
-                if (InvoiceData["ItemsInfo"] != null)
+                if (BillData["ItemsInfo"] != null)
                 {
-                    string[] itemsArray = InvoiceData["ItemsInfo"].ToString().Split('^');
+                    string[] itemsArray = BillData["ItemsInfo"].ToString().Split('^');
                     foreach (string item in itemsArray)
                     {
                         // Each line needs at least three fields; a shorter one throws
@@ -187,9 +187,9 @@ namespace QBDCls.QBClass
         /// <summary>
         /// Obtain VendorCredit by "TxnID"
         /// </summary>
-        /// <param name="InvoiceData">query parameters</param>
+        /// <param name="BillData">query parameters</param>
         /// <returns>qbXML request, empty when no TxnID is given</returns>
-        public static string GenerateXmlRequest_QueryCredit(NameValueCollection InvoiceData)
+        public static string GenerateXmlRequest_QueryCredit(NameValueCollection BillData)
         {
             StringBuilder sbXmlRequest = new StringBuilder();
             string Tagging = string.Empty;//error Tagging
@@ -197,7 +197,7 @@ namespace QBDCls.QBClass
             {
                 // Without a TxnID the request is empty, and the send and parse that follow operate
                 // on an empty string.
-                string txnId = InvoiceData["TxnID"] != null ? InvoiceData["TxnID"] : string.Empty;
+                string txnId = BillData["TxnID"] != null ? BillData["TxnID"] : string.Empty;
                 if (!string.IsNullOrWhiteSpace(txnId))
                 {
                     sbXmlRequest.Append("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
