@@ -66,7 +66,7 @@ namespace QBDCls
                 // Memo the fixed label is used.
                 String pkId = CreditMemoData["Memo"] != null ? CreditMemoData["Memo"].ToString() : "Unknown PkId";
                 QBResponse = QBDConnection.Process_QBRequest(QBRequest, "CreditMemo", pkId);
-                //Whatever the AggragoPath, because it is the very next instruction in the xml, we can use it for checking in each case
+                //Whatever the XPath, because it is the very next instruction in the xml, we can use it for checking in each case
                 Message = HelpClass.CheckQBResponse_Error(QBResponse, "QBXML//QBXMLMsgsRs//CreditMemoAddRs");
                 // Only the exact text "Error:" marks a failure here. If the check returns null,
                 // Contains throws, and the catch turns that into an error Status.
@@ -108,7 +108,7 @@ namespace QBDCls
                 step = "request built";
                 QBResponse = QBDConnection.Process_QBRequest(QBRequest, "CreditMemo","Query");                
                 step = "request processed";
-                //Whatever the AggragoPath, because it is the very next instruction in the xml, we can use it for checking in each case
+                //Whatever the XPath, because it is the very next instruction in the xml, we can use it for checking in each case
                 Message = HelpClass.CheckQBResponse_Error(QBResponse, "QBXML//QBXMLMsgsRs//CreditMemoQueryRs");
                 step = "check response for error passed";
                 // Unlike Add and Mod, this also accepts an empty or null message as success and
@@ -159,7 +159,7 @@ namespace QBDCls
                 // As in Add, the Memo text labels the request, not the TxnID.
                 String pkId = CreditMemoData["Memo"] != null ? CreditMemoData["Memo"].ToString() : "Unknown PkId";
                 QBResponse = QBDConnection.Process_QBRequest(QBRequest, "CreditMemo",pkId);                
-                //Whatever the AggragoPath, because it is the very next instruction in the xml, we can use it for checking in each case
+                //Whatever the XPath, because it is the very next instruction in the xml, we can use it for checking in each case
                 step = "request processed";
                 Message = HelpClass.CheckQBResponse_Error(QBResponse, "QBXML//QBXMLMsgsRs//CreditMemoModRs");
                 step = "check response for error passed";
@@ -634,7 +634,7 @@ namespace QBDCls
                 if (doc != null && doc.HasChildNodes)
                 {
                     //We build up the Xml Path for the respective Credit Memo level
-                    //AggragoPath is built by multiple like QBXML/QBXMLMsgsRs/CreditMemoQueryRs which is one node, but if we
+                    //XPath is built by multiple like QBXML/QBXMLMsgsRs/CreditMemoQueryRs which is one node, but if we
                     //use "CreditMemoQueryRs/CreditMemoRet/TxnID" we indicate the next level after "CreditMemoQueryRs" which is CreditMemoRet/TxnID
 
                     XmlNodeList myNodes = doc.SelectNodes("QBXML//QBXMLMsgsRs//" + Path + "//CreditMemoRet");
