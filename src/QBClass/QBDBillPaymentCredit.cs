@@ -280,19 +280,19 @@ namespace QBDCls.QBClass
                 XmlDocument docQBXMLFile = new XmlDocument();
                 docQBXMLFile.LoadXml(QBResponse);
                 checkpoint = "XML Loaded";
-                XmlNodeList nodeListORStatement = docQBXMLFile.SelectNodes("QBXML//QBXMLMsgsRs//" + Path + "//BillPaymentCreditRet");
+                XmlNodeList nodeList = docQBXMLFile.SelectNodes("QBXML//QBXMLMsgsRs//" + Path + "//BillPaymentCreditRet");
                 checkpoint = "First Nodes Selected";
-                if (nodeListORStatement != null && nodeListORStatement.Count > 0)
+                if (nodeList != null && nodeList.Count > 0)
                 {
                     int i = 0;
 
-                    for (int idx1 = 0; idx1 < nodeListORStatement.Count; idx1++)
+                    for (int idx1 = 0; idx1 < nodeList.Count; idx1++)
                     {
                         i = idx1;
 
                         checkpoint = string.Format("Start Node {0}", idx1);
 
-                        var node = nodeListORStatement[idx1];
+                        var node = nodeList[idx1];
 
                         var newRow = HelpClass.dtBillPay.NewRow();
                         checkpoint = string.Format("Node {0}, New Row Created", idx1);

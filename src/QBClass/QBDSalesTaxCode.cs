@@ -127,9 +127,9 @@ namespace QBDCls.QBClass
 
             // The path is built from Path, so it must name the response element, e.g.
             // "SalesTaxCodeQueryRs".
-            XmlNodeList nodeListORStatement = docQBXMLFile.SelectNodes("QBXML//QBXMLMsgsRs//" + Path + "//SalesTaxCodeRet");
+            XmlNodeList nodeList = docQBXMLFile.SelectNodes("QBXML//QBXMLMsgsRs//" + Path + "//SalesTaxCodeRet");
 
-            if (nodeListORStatement.Count > 0)
+            if (nodeList.Count > 0)
             {
                 dicResult.Clear();
                 // The status text reads "Get Accounts", but callers only test whether it contains
@@ -137,13 +137,13 @@ namespace QBDCls.QBClass
                 dicResult.Add("Status", "Get Accounts");
                 try
                 {
-                    for (int i = 0; i < nodeListORStatement.Count; i++)
+                    for (int i = 0; i < nodeList.Count; i++)
                     {
                         // A bad record is logged and skipped, so a single malformed code does not
                         // stop the rest from loading.
                         try
                         {
-                            XmlNode node = nodeListORStatement[i];
+                            XmlNode node = nodeList[i];
                             var newRow = HelpClass.dtSalesTaxCode.NewRow();
                             newRow["ListID"] = node["ListID"] == null ? "" : node["ListID"].InnerXml;
                             newRow["Name"] = node["Name"] == null ? "" : node["Name"].InnerText;
@@ -176,17 +176,17 @@ namespace QBDCls.QBClass
             XmlDocument docQBXMLFile = new XmlDocument();
             docQBXMLFile.LoadXml(QBResponse);
 
-            XmlNodeList nodeListORStatement = docQBXMLFile.SelectNodes("QBXML//QBXMLMsgsRs//" + path + "//ItemSalesTaxRet");
+            XmlNodeList nodeList = docQBXMLFile.SelectNodes("QBXML//QBXMLMsgsRs//" + path + "//ItemSalesTaxRet");
 
-            if (nodeListORStatement.Count > 0)
+            if (nodeList.Count > 0)
             {
                 dicResult.Clear();
                 dicResult.Add("Status", "Get TaxItem");
-                for (int i = 0; i < nodeListORStatement.Count; i++)
+                for (int i = 0; i < nodeList.Count; i++)
                 {
                     try
                     {
-                        var node = nodeListORStatement[i];
+                        var node = nodeList[i];
                         var listID = node["ListID"] == null ? "" : node["ListID"].InnerXml;
                         if (!string.IsNullOrWhiteSpace(listID))
                         {

@@ -226,16 +226,16 @@ namespace QBDCls.QBClass
             XmlDocument docQBXMLFile = new XmlDocument();
             docQBXMLFile.LoadXml(QBResponse);
             dicResult.Clear();
-            XmlNodeList nodeListORStatement = docQBXMLFile.SelectNodes("QBXML//QBXMLMsgsRs//" + Path + "//VendorCreditRet");
-            if (nodeListORStatement.Count > 0)
+            XmlNodeList nodeList = docQBXMLFile.SelectNodes("QBXML//QBXMLMsgsRs//" + Path + "//VendorCreditRet");
+            if (nodeList.Count > 0)
             {
                 // A non-empty CompareVal matches RefNumber case-insensitively and keeps only the
                 // first match.
                 if (CompareVal != "")
                 {
-                    for (int i = 0; i < nodeListORStatement.Count; i++)
+                    for (int i = 0; i < nodeList.Count; i++)
                     {
-                        XmlNode node = nodeListORStatement[i];
+                        XmlNode node = nodeList[i];
                         if (node["RefNumber"].InnerXml.ToLower() == CompareVal.ToLower())
                         {
                             dicResult.Add("Status", "Find Bill");
@@ -253,54 +253,54 @@ namespace QBDCls.QBClass
                     if (Path == "VendorCreditAddRs")
                     {
                         dicResult.Add("Status", "Add Bill");
-                        if (nodeListORStatement[0].SelectSingleNode("RefNumber") != null)
+                        if (nodeList[0].SelectSingleNode("RefNumber") != null)
                         {
-                            dicResult.Add("RefNumber", nodeListORStatement[0].SelectSingleNode("RefNumber").InnerXml);
+                            dicResult.Add("RefNumber", nodeList[0].SelectSingleNode("RefNumber").InnerXml);
                         }
                         else
                         {
                             dicResult.Add("RefNumber", "");
                         }
-                        dicResult.Add("TxnID", nodeListORStatement[0].SelectSingleNode("TxnID").InnerXml);
-                        dicResult.Add("TxnDate", nodeListORStatement[0].SelectSingleNode("TxnDate").InnerXml);
-                        dicResult.Add("EditSequence", nodeListORStatement[0].SelectSingleNode("EditSequence").InnerXml);
+                        dicResult.Add("TxnID", nodeList[0].SelectSingleNode("TxnID").InnerXml);
+                        dicResult.Add("TxnDate", nodeList[0].SelectSingleNode("TxnDate").InnerXml);
+                        dicResult.Add("EditSequence", nodeList[0].SelectSingleNode("EditSequence").InnerXml);
                     }
                     else if (Path == "BillModRs")
                     {
                         dicResult.Add("Status", "Update Bill");
-                        if (nodeListORStatement[0].SelectSingleNode("RefNumber") != null)
+                        if (nodeList[0].SelectSingleNode("RefNumber") != null)
                         {
-                            dicResult.Add("RefNumber", nodeListORStatement[0].SelectSingleNode("RefNumber").InnerXml);
+                            dicResult.Add("RefNumber", nodeList[0].SelectSingleNode("RefNumber").InnerXml);
                         }
                         else
                         {
                             dicResult.Add("RefNumber", "");
                         }
-                        dicResult.Add("TxnID", nodeListORStatement[0].SelectSingleNode("TxnID").InnerXml);
-                        dicResult.Add("EditSequence", nodeListORStatement[0].SelectSingleNode("EditSequence").InnerXml);
+                        dicResult.Add("TxnID", nodeList[0].SelectSingleNode("TxnID").InnerXml);
+                        dicResult.Add("EditSequence", nodeList[0].SelectSingleNode("EditSequence").InnerXml);
                     }
                     else if (Path == "VendorCreditQueryRs")
                     {
                         dicResult.Add("Status", Result_QuerySuccess);
-                        if (nodeListORStatement[0].SelectSingleNode("RefNumber") != null)
+                        if (nodeList[0].SelectSingleNode("RefNumber") != null)
                         {
-                            dicResult.Add("RefNumber", nodeListORStatement[0].SelectSingleNode("RefNumber").InnerXml);
+                            dicResult.Add("RefNumber", nodeList[0].SelectSingleNode("RefNumber").InnerXml);
                         }
                         else
                         {
                             dicResult.Add("RefNumber", "");
                         }
-                        dicResult.Add("TxnID", nodeListORStatement[0].SelectSingleNode("TxnID").InnerXml);
-                        dicResult.Add("EditSequence", nodeListORStatement[0].SelectSingleNode("EditSequence").InnerXml);
+                        dicResult.Add("TxnID", nodeList[0].SelectSingleNode("TxnID").InnerXml);
+                        dicResult.Add("EditSequence", nodeList[0].SelectSingleNode("EditSequence").InnerXml);
                     }
                     else
                     {
                         dicResult.Add("Status", "Get Bill");
                         // Several records repeat the same keys, which the collection joins with
                         // commas in record order.
-                        for (int i = 0; i < nodeListORStatement.Count; i++)
+                        for (int i = 0; i < nodeList.Count; i++)
                         {
-                            XmlNode node = nodeListORStatement[i];
+                            XmlNode node = nodeList[i];
                             dicResult.Add("RefNumber", node["RefNumber"].InnerXml);
                             dicResult.Add("TxnID", node["TxnID"].InnerXml);
                             dicResult.Add("EditSequence", node["EditSequence"].InnerXml);
